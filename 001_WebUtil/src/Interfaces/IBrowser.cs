@@ -1,0 +1,9 @@
+using System;
+
+namespace WebUtil.Interfaces
+{
+    public interface IBrowser
+    {
+        void OpenNewWindow(Uri requestUrl);
+    }
+}

@@ -1,0 +1,7 @@
+namespace WebUtil.Interfaces
+{
+    public interface IConnectionStrategy
+    {
+        bool ConnectionAvailable();
+    }
+}

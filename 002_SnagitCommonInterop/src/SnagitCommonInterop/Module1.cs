@@ -1,0 +1,1111 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Windows;
+using SnagitCommonDotNet;
+using SnagitCommonDotNet.EffectVms;
+using SnagitCommonDotNet.Utilities;
+using TechSmith.DependencyInjection.Dependency;
+using WPFCommonControls;
+using System.Diagnostics;
+#pragma warning disable 1591
+
+namespace SnagitCommonInterop
+{
+
+	internal unsafe partial class Module1
+	{
+		[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+
+		[SuppressUnmanagedCodeSecurity]
+		internal static extern void delete(void* p0, uint p1);
+
+		[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+
+		[SuppressUnmanagedCodeSecurity]
+		internal static extern void delete(void* p0);
+
+		[MethodImpl(MethodImplOptions.Unmanaged)]
+		[SuppressUnmanagedCodeSecurity]
+		[DllImport("", CallingConvention = CallingConvention.StdCall, SetLastError = true, EntryPoint = "")]
+		internal static extern void AfxThrowInvalidArgException();
+
+		internal static SnagitCommonDotNet.EffectVms.EffectColorReplacement ToManaged(GeneratedClasses.CEffectColorReplacement* source)
+		{
+			if (source == null)
+			{
+				return null;
+			}
+			var dest = new SnagitCommonDotNet.EffectVms.EffectColorReplacement();
+			// Colors are stored natively as 32-bit ints and converted through byi; the reverse
+			// direction uses byh.
+			dest.OldColor = byi(*((int*)((byte*)source + 8)));
+			dest.NewColor = byi(*((int*)((byte*)source + 12)));
+			dest.ColorReplacementMode = (SnagitCommonDotNet.EffectVms.ColorReplacementMode)(*((int*)((byte*)source + 16)));
+			// This double sits at offset 24 rather than 20 because doubles are aligned to 8 bytes.
+			dest.ColorAccuracy = *((double*)((byte*)source + 24));
+			return dest;
+		}
+
+		internal static GeneratedClasses.CEffectSettingsEdge* ToNative(SnagitCommonDotNet.EffectVms.EffectSettingsEdge source)
+		{
+			if (source == null)
+			{
+				return null;
+			}
+			GeneratedClasses.CEffectSettingsEdge* dest;
+			// The 64 bytes must match the native object size. The same number is passed to delete
+			// so that the sized delete frees exactly what was allocated.
+			GeneratedClasses.CEffectSettingsEdge* memory = ((GeneratedClasses.CEffectSettingsEdge*)@new(64u));
+			bool constructed = false;
+			// The constructed flag is set only after the constructor returns, so if construction
+			// throws, the finally block releases the raw allocation. A null allocation yields a
+			// null result, and the field writes that follow would then fault.
+			try
+			{
+				if (memory != null)
+				{
+					dest = bof(memory);
+					constructed = true;
+				}
+				else
+				{
+					dest = null;
+					constructed = true;
+				}
+			}
+			finally
+			{
+				if (!constructed)
+				{
+					delete(memory, 64u);
+				}
+			}
+			*((double*)((byte*)dest + 8)) = source.Size;
+			*((double*)((byte*)dest + 16)) = source.SizeMaximum;
+			*((int*)((byte*)dest + 24)) = (int)source.Type;
+			if (source.Directions != null)
+			{
+				int index = 0;
+				if (index < source.Directions.Count)
+				{
+					// The Directions array is embedded at offset 28 of the native edge object, not
+					// pointed to. Each managed direction is appended to it in list order.
+					GeneratedClasses.CEffectSettingsEdge* directions = ((GeneratedClasses.CEffectSettingsEdge*)((byte*)dest + 28));
+					do
+					{
+						byn(((ep*)directions), source.Directions[index]);
+						index = index + 1;
+					} while (index < source.Directions.Count);
+				}
+			}
+			*((int*)((byte*)dest + 48)) = (int)source.BevelDirection;
+			*((int*)((byte*)dest + 52)) = (int)byh(source.Border);
+			*((int*)((byte*)dest + 56)) = (int)ToNative(source.Shadow);
+			*((int*)((byte*)dest + 4)) = (int)((SnagitCommonDotNet.EffectVms.EffectSettings)source).EffectType;
+			return dest;
+		}
+
+		/// <summary>
+		/// Reads the native edge into a new view model. Border and Shadow come back as converted
+		/// values, while SizeMaximum is not read back.
+		/// </summary>
+		internal static SnagitCommonDotNet.EffectVms.EffectSettingsEdge ToManaged(GeneratedClasses.CEffectSettingsEdge* source)
+		{
+			if (source == null)
+			{
+				return null;
+			}
+			var dest = new SnagitCommonDotNet.EffectVms.EffectSettingsEdge();
+			dest.Size = *((double*)((byte*)source + 8));
+			dest.Type = (SnagitCommonDotNet.EffectVms.EdgeType)(*((int*)((byte*)source + 24)));
+			// Ensures there is a collection to append to. Elements are added to whatever the new
+			// view model already holds, not to a cleared list.
+			if (dest.Directions == null)
+			{
+				dest.Directions = new ObservableCollection<Direction>();
+			}
+			if (dest.Directions != null)
+			{
+				int index = 0;
+				// The loop count at offset 36 is the same field the inner check reads, so the
+				// check only fires if the count changes during the loop.
+				while (index < *((int*)((byte*)source + 36)))
+				{
+					// The bounds check reads the count from the array at offset 28, so its count
+					// field sits at 36 and its data pointer at 32; a negative or past-end index
+					// raises the native invalid-argument exception and stops the copy.
+					if (index < 0 || index >= *((int*)((byte*)source + 28 + 8)))
+					{
+						AfxThrowInvalidArgException();
+						break;
+					}
+					// Each Direction element is 4 bytes, so element 3 sits 12 bytes past the data
+					// pointer. The pointer is stored as a 32-bit int, so this layout assumes a
+					// 32-bit process.
+					GeneratedEnums.Direction.Direction* direction = (GeneratedEnums.Direction.Direction*)(index * 4 + *((int*)((byte*)source + 28 + 4)));
+					dest.Directions.Add((Direction)(*((int*)direction)));
+					index = index + 1;
+				}
+			}
+			dest.BevelDirection = (Direction)(*((int*)((byte*)source + 48)));
+			dest.Border = byi(*((int*)((byte*)source + 52)));
+			// Offset 56 holds the shadow pointer as a 32-bit int; a zero value yields a null
+			// Shadow.
+			dest.Shadow = ToManaged((GeneratedClasses.CEffectSettingsShadow*)(*((int*)((byte*)source + 56))));
+			return dest;
+		}
+
+		internal static GeneratedClasses.CEffectSettingsFilter* ToNative(SnagitCommonDotNet.EffectVms.EffectSettingsFilter source)
+		{
+			if (source == null)
+			{
+				return null;
+			}
+			GeneratedClasses.CEffectSettingsFilter* dest;
+			GeneratedClasses.CEffectSettingsFilter* memory = ((GeneratedClasses.CEffectSettingsFilter*)@new(16u));
+			bool constructed = false;
+			try
+			{
+				if (memory != null)
+				{
+					dest = bmq(memory);
+					constructed = true;
+				}
+				else
+				{
+					dest = null;
+					constructed = true;
+				}
+			}
+			finally
+			{
+				if (!constructed)
+				{
+					delete(memory, 16u);
+				}
+			}
+			*((int*)((byte*)dest + 8)) = (int)source.CurrentFilterType;
+			*((int*)((byte*)dest + 12)) = source.Intensity;
+			*((int*)((byte*)dest + 4)) = (int)((SnagitCommonDotNet.EffectVms.EffectSettings)source).EffectType;
+			return dest;
+		}
+
+		internal static SnagitCommonDotNet.EffectVms.EffectSettingsFilter ToManaged(GeneratedClasses.CEffectSettingsFilter* source)
+		{
+			if (source == null)
+			{
+				return null;
+			}
+			var dest = new SnagitCommonDotNet.EffectVms.EffectSettingsFilter();
+			dest.CurrentFilterType = (SnagitCommonDotNet.EffectVms.FilterType)(*((int*)((byte*)source + 8)));
+			dest.Intensity = *((int*)((byte*)source + 12));
+			return dest;
+		}
+
+		internal static GeneratedClasses.CEffectSettingsRotation* ToNative(SnagitCommonDotNet.EffectVms.EffectSettingsRotation source)
+		{
+			if (source == null)
+			{
+				return null;
+			}
+			GeneratedClasses.CEffectSettingsRotation* dest;
+			GeneratedClasses.CEffectSettingsRotation* memory = ((GeneratedClasses.CEffectSettingsRotation*)@new(16u));
+			bool constructed = false;
+			try
+			{
+				if (memory != null)
+				{
+					dest = bmu(memory);
+					constructed = true;
+				}
+				else
+				{
+					dest = null;
+					constructed = true;
+				}
+			}
+			finally
+			{
+				if (!constructed)
+				{
+					delete(memory, 16u);
+				}
+			}
+			*((int*)((byte*)dest + 8)) = source.Angle;
+			*((bool*)((byte*)dest + 12)) = source.ResizeImage;
+			*((int*)((byte*)dest + 4)) = (int)((SnagitCommonDotNet.EffectVms.EffectSettings)source).EffectType;
+			return dest;
+		}
+
+		internal static SnagitCommonDotNet.EffectVms.EffectSettingsRotation ToManaged(GeneratedClasses.CEffectSettingsRotation* source)
+		{
+			if (source == null)
+			{
+				return null;
+			}
+			var dest = new SnagitCommonDotNet.EffectVms.EffectSettingsRotation();
+			dest.Angle = *((int*)((byte*)source + 8));
+			// Native bools are single bytes; any non-zero byte reads as true.
+			dest.ResizeImage = *((byte*)source + 12) != 0;
+			return dest;
+		}
+
+		internal static GeneratedClasses.CEffectSettingsScale* ToNative(SnagitCommonDotNet.EffectVms.EffectSettingsScale source)
+		{
+			if (source == null)
+			{
+				return null;
+			}
+			GeneratedClasses.CEffectSettingsScale* dest;
+			GeneratedClasses.CEffectSettingsScale* memory = ((GeneratedClasses.CEffectSettingsScale*)@new(32u));
+			bool constructed = false;
+			try
+			{
+				if (memory != null)
+				{
+					dest = bmy(memory);
+					constructed = true;
+				}
+				else
+				{
+					dest = null;
+					constructed = true;
+				}
+			}
+			finally
+			{
+				if (!constructed)
+				{
+					delete(memory, 32u);
+				}
+			}
+			*((int*)((byte*)dest + 8)) = (int)source.EffectScaleType;
+			*((bool*)((byte*)dest + 12)) = source.KeepAspectRatio;
+			*((int*)((byte*)dest + 16)) = source.TargetWidth;
+			*((int*)((byte*)dest + 20)) = source.TargetHeight;
+			*((int*)((byte*)dest + 24)) = source.ScalePercentageWidth;
+			*((int*)((byte*)dest + 28)) = source.ScalePercentageHeight;
+			*((int*)((byte*)dest + 4)) = (int)((SnagitCommonDotNet.EffectVms.EffectSettings)source).EffectType;
+			return dest;
+		}
+
+		internal static SnagitCommonDotNet.EffectVms.EffectSettingsScale ToManaged(GeneratedClasses.CEffectSettingsScale* source)
+		{
+			if (source == null)
+			{
+				return null;
+			}
+			var dest = new SnagitCommonDotNet.EffectVms.EffectSettingsScale();
+			dest.EffectScaleType = (SnagitCommonDotNet.EffectVms.ScaleType)(*((int*)((byte*)source + 8)));
+			dest.KeepAspectRatio = *((byte*)source + 12) != 0;
+			dest.TargetWidth = *((int*)((byte*)source + 16));
+			dest.TargetHeight = *((int*)((byte*)source + 20));
+			dest.ScalePercentageWidth = *((int*)((byte*)source + 24));
+			dest.ScalePercentageHeight = *((int*)((byte*)source + 28));
+			return dest;
+		}
+
+		internal static GeneratedClasses.CEffectSettingsShadow* ToNative(SnagitCommonDotNet.EffectVms.EffectSettingsShadow source)
+		{
+			if (source == null)
+			{
+				return null;
+			}
+			GeneratedClasses.CEffectSettingsShadow* dest;
+			GeneratedClasses.CEffectSettingsShadow* memory = ((GeneratedClasses.CEffectSettingsShadow*)@new(20u));
+			bool constructed = false;
+			try
+			{
+				if (memory != null)
+				{
+					dest = bnc(memory);
+					constructed = true;
+				}
+				else
+				{
+					dest = null;
+					constructed = true;
+				}
+			}
+			finally
+			{
+				if (!constructed)
+				{
+					delete(memory, 20u);
+				}
+			}
+			*((int*)((byte*)dest + 8)) = source.Size;
+			*((int*)((byte*)dest + 12)) = byh(source.Color);
+			*((int*)((byte*)dest + 16)) = (int)source.Direction;
+			*((int*)((byte*)dest + 4)) = (int)((SnagitCommonDotNet.EffectVms.EffectSettings)source).EffectType;
+			return dest;
+		}
+
+		internal static SnagitCommonDotNet.EffectVms.EffectSettingsShadow ToManaged(GeneratedClasses.CEffectSettingsShadow* source)
+		{
+			if (source == null)
+			{
+				return null;
+			}
+			var dest = new SnagitCommonDotNet.EffectVms.EffectSettingsShadow();
+			dest.Size = *((int*)((byte*)source + 8));
+			dest.Color = byi(*((int*)((byte*)source + 12)));
+			dest.Direction = (WPFCommonControls.Direction)(*((int*)((byte*)source + 16)));
+			return dest;
+		}
+
+		internal static GeneratedClasses.CEffectSettingsTrim* ToNative(SnagitCommonDotNet.EffectVms.EffectSettingsTrim source)
+		{
+			if (source == null)
+			{
+				return null;
+			}
+			GeneratedClasses.CEffectSettingsTrim* dest;
+			GeneratedClasses.CEffectSettingsTrim* memory = ((GeneratedClasses.CEffectSettingsTrim*)@new(28u));
+			bool constructed = false;
+			try
+			{
+				if (memory != null)
+				{
+					dest = bng(memory);
+					constructed = true;
+				}
+				else
+				{
+					dest = null;
+					constructed = true;
+				}
+			}
+			finally
+			{
+				if (!constructed)
+				{
+					delete(memory, 28u);
+				}
+			}
+			*((bool*)((byte*)dest + 8)) = source.AutoTrim;
+			*((int*)((byte*)dest + 12)) = source.Left;
+			*((int*)((byte*)dest + 16)) = source.Top;
+			*((int*)((byte*)dest + 20)) = source.Right;
+			*((int*)((byte*)dest + 24)) = source.Bottom;
+			*((int*)((byte*)dest + 4)) = (int)((SnagitCommonDotNet.EffectVms.EffectSettings)source).EffectType;
+			return dest;
+		}
+
+		internal static SnagitCommonDotNet.EffectVms.EffectSettingsTrim ToManaged(GeneratedClasses.CEffectSettingsTrim* source)
+		{
+			if (source == null)
+			{
+				return null;
+			}
+			var dest = new SnagitCommonDotNet.EffectVms.EffectSettingsTrim();
+			dest.AutoTrim = *((byte*)source + 8) != 0;
+			dest.Left = *((int*)((byte*)source + 12));
+			dest.Top = *((int*)((byte*)source + 16));
+			dest.Right = *((int*)((byte*)source + 20));
+			dest.Bottom = *((int*)((byte*)source + 24));
+			return dest;
+		}
+
+		internal static SnagitCommonDotNet.EffectVms.EffectSettingsWatermark ToManaged(GeneratedClasses.CEffectSettingsWatermark* source)
+		{
+			if (source == null)
+			{
+				return null;
+			}
+			var dest = new SnagitCommonDotNet.EffectVms.EffectSettingsWatermark();
+			// The path is an ATL string embedded at offset 8 and converted to a managed string.
+			dest.FilePath = bsv(((ATL.fi*)((byte*)source + 8)));
+			dest.HorizontalOffset = *((double*)((byte*)source + 16));
+			dest.VerticalOffset = *((double*)((byte*)source + 24));
+			dest.ImageScale = *((double*)((byte*)source + 32));
+			dest.Emboss = *((byte*)source + 40) != 0;
+			dest.EmbossDirection = (Direction)(*((int*)((byte*)source + 44)));
+			dest.EmbossDepth = *((double*)((byte*)source + 48));
+			// Offsets 56 to 58 hold three packed one-byte bools, and the 4-byte color follows at
+			// 60.
+			dest.Overlay = *((byte*)source + 56) != 0;
+			dest.SmoothScale = *((byte*)source + 57) != 0;
+			dest.UseTransparentColor = *((byte*)source + 58) != 0;
+			dest.TransparentColor = byi(*((int*)((byte*)source + 60)));
+			return dest;
+		}
+
+		/// <summary>
+		/// Fractional sizes are truncated toward zero by the int cast, so 10.9 by 5.2 becomes 10 by
+		/// 5.
+		/// </summary>
+		internal static CSize* ToNative(CSize* result, System.Windows.Size source)
+		{
+			int height = (int)source.Height;
+			*((int*)((byte*)result)) = (int)source.Width;
+			*((int*)((byte*)result + 4)) = height;
+			return result;
+		}
+
+		internal static int GetSize(eo* instance)
+		{
+			return *((int*)((byte*)instance + 8));
+		}
+
+		internal static int GetSize(ep* instance)
+		{
+			return *((int*)((byte*)instance + 8));
+		}
+
+		/// <summary>
+		/// Valid indices run from 0 up to the count at offset 8, exclusive. Anything outside that
+		/// raises the native invalid-argument exception, and null is returned only if that call
+		/// comes back.
+		/// </summary>
+		internal static GeneratedEnums.Direction.Direction* ElementAt(ep* instance, int nIndex)
+		{
+			if (nIndex >= 0 && nIndex < *((int*)((byte*)instance + 8)))
+			{
+				return (GeneratedEnums.Direction.Direction*)(nIndex * 4 + *((int*)((byte*)instance + 4)));
+			}
+			AfxThrowInvalidArgException();
+			return null;
+		}
+
+		internal static GeneratedEnums.Direction.Direction* GetAt(ep* instance, int nIndex)
+		{
+			if (nIndex >= 0 && nIndex < *((int*)((byte*)instance + 8)))
+			{
+				return (GeneratedEnums.Direction.Direction*)(nIndex * 4 + *((int*)((byte*)instance + 4)));
+			}
+			AfxThrowInvalidArgException();
+			return null;
+		}
+
+		internal static CSize* ConstructSize(CSize* result, int initCX, int initCY)
+		{
+			*((int*)((byte*)result)) = initCX;
+			*((int*)((byte*)result + 4)) = initCY;
+			return result;
+		}
+
+		/// <summary>
+		/// Width is right minus left, so a rectangle from 10 to 30 is 20 wide. Reversed edges give
+		/// a negative width.
+		/// </summary>
+		internal static int GetWidth(CRect* instance)
+		{
+			return *((int*)((byte*)instance + 8)) - *((int*)((byte*)instance));
+		}
+
+		internal static int GetHeight(CRect* instance)
+		{
+			return *((int*)((byte*)instance + 12)) - *((int*)((byte*)instance + 4));
+		}
+
+		internal static CRect* ConstructRect(CRect* result, int l, int t, int r, int b)
+		{
+			*((int*)((byte*)result)) = l;
+			*((int*)((byte*)result + 4)) = t;
+			*((int*)((byte*)result + 8)) = r;
+			*((int*)((byte*)result + 12)) = b;
+			return result;
+		}
+
+		internal static IVersatileCustomMessageBox* CopyMessageBoxInterface(IVersatileCustomMessageBox* result, IVersatileCustomMessageBox* other)
+		{
+			return result;
+		}
+
+		internal static IVersatileCustomMessageBox* AssignMessageBoxInterface(IVersatileCustomMessageBox* result, IVersatileCustomMessageBox* other)
+		{
+			return result;
+		}
+
+		/// <summary>
+		/// Offset 4 of the data holds the second string. The message box is stored in the rooted
+		/// handle at offset 12, which disposes any previous box.
+		/// </summary>
+		internal static void InitializeMessageBox(CVersatileCustomMessageBox* instance, VersatileCustomMessageBoxData* data)
+		{
+			var messageBox = new SnagitCommonDotNet.Utilities.VersatileCustomMessageBox(bsv(((ATL.fi*)data)), bsv(((ATL.fi*)((byte*)data + 4))));
+			ResetMessageBox((msclr.hc*)((byte*)instance + 12), messageBox);
+		}
+
+		/// <summary>
+		/// Buttons are allowed by default. The native list at offset 16 is consulted only when its
+		/// count at offset 52 is non-zero, so an empty list permits every id.
+		/// </summary>
+		internal static void QueryButton(CVersatileCustomMessageBox* instance, uint id, ref bool allowed)
+		{
+			allowed = true;
+			if (*((int*)((byte*)instance + 52)) != 0)
+			{
+				allowed = bzn(((std.he*)((byte*)instance + 16)), id);
+			}
+		}
+
+		internal static SnagitCommonDotNet.Utilities.VersatileCustomMessageBox GetMessageBox(msclr.hc* instance)
+		{
+			return GetRootTarget((hf*)instance);
+		}
+
+		internal static SnagitCommonDotNet.Utilities.VersatileCustomMessageBox GetMessageBoxConst(msclr.hc* instance)
+		{
+			return GetRootTarget((hf*)instance);
+		}
+
+		internal static msclr.hc* AssignMessageBox(msclr.hc* result, SnagitCommonDotNet.Utilities.VersatileCustomMessageBox _right)
+		{
+			ResetMessageBox(result, _right);
+			return result;
+		}
+
+		internal static msclr.hc* ConstructMessageBoxRoot(msclr.hc* result, SnagitCommonDotNet.Utilities.VersatileCustomMessageBox _ptr)
+		{
+			// The handle keeps the managed box reachable from native memory until FreeRoot
+			// releases it. Its IntPtr is stored in the first pointer slot.
+			IntPtr pointer = (IntPtr)GCHandle.Alloc(_ptr);
+			*((GCHandle**)result) = (GCHandle*)pointer.ToPointer();
+			return result;
+		}
+
+		/// <summary>
+		/// The proxy is created lazily on the first request and cached in the handle at offset 4.
+		/// Later calls return that same proxy, even if a different pNativeTarget is passed.
+		/// </summary>
+		internal static CVersatileCustomMessageBox.delegate_proxy_type GetDelegateProxy(msclr.delegate_map.@internal.hd* d, CVersatileCustomMessageBox* pNativeTarget)
+		{
+			msclr.delegate_map.@internal.hd* proxyRoot = ((msclr.delegate_map.@internal.hd*)((byte*)d + 4));
+			if (GetProxyConst(((hg*)proxyRoot)) == null)
+			{
+				SetProxy(((hg*)proxyRoot), new CVersatileCustomMessageBox.delegate_proxy_type(pNativeTarget));
+			}
+			return GetProxyConst(((hg*)proxyRoot));
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		internal static bool ListHasHead(std.hb* list)
+		{
+			return *((int*)((byte*)list + 36)) != 0;
+		}
+
+		internal static std.hb* DestroyList(std.hb* list, void* unused)
+		{
+			cae(((std.he*)list));
+			return list;
+		}
+
+		internal static void DestructList(std.hb* list)
+		{
+			cae(((std.he*)list));
+		}
+
+		internal static std.hb* ConstructList(std.hb* list)
+		{
+			*((std.hh**)((byte*)list + 36)) = null;
+			return list;
+		}
+
+		[SecuritySafeCritical]
+		internal static SnagitCommonDotNet.Utilities.VersatileCustomMessageBox GetRootTarget(hf* instance)
+		{
+			IntPtr pointer = (IntPtr)(*((GCHandle**)instance));
+			GCHandle handle = (GCHandle)pointer;
+			return (SnagitCommonDotNet.Utilities.VersatileCustomMessageBox)handle.Target;
+		}
+
+		[DebuggerStepThrough]
+		[SecurityCritical]
+		internal static void FreeRoot(hf* instance)
+		{
+			IntPtr pointer = (IntPtr)(*((GCHandle**)instance));
+			GCHandle handle = (GCHandle)pointer;
+			handle.Free();
+			*((GCHandle**)instance) = null;
+		}
+
+		internal static hf* ConstructRoot(hf* result, SnagitCommonDotNet.Utilities.VersatileCustomMessageBox t)
+		{
+			IntPtr pointer = (IntPtr)GCHandle.Alloc(t);
+			*((GCHandle**)result) = (GCHandle*)pointer.ToPointer();
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		internal static bool HasMessageBox(msclr.hc* n)
+		{
+			return GetRootTarget(((hf*)n)) != null;
+		}
+
+		internal static msclr.hc* AssignMessageBoxFrom(msclr.hc* result, SnagitCommonDotNet.Utilities.VersatileCustomMessageBox _right)
+		{
+			ResetMessageBox(result, _right);
+			return result;
+		}
+
+		[SecuritySafeCritical]
+		internal static CVersatileCustomMessageBox.delegate_proxy_type GetProxy(hg* instance)
+		{
+			IntPtr pointer = (IntPtr)(*((GCHandle**)instance));
+			GCHandle handle = (GCHandle)pointer;
+			return (CVersatileCustomMessageBox.delegate_proxy_type)handle.Target;
+		}
+
+		[SecuritySafeCritical]
+		internal static CVersatileCustomMessageBox.delegate_proxy_type GetProxyConst(hg* instance)
+		{
+			IntPtr pointer = (IntPtr)(*((GCHandle**)instance));
+			GCHandle handle = (GCHandle)pointer;
+			return (CVersatileCustomMessageBox.delegate_proxy_type)handle.Target;
+		}
+
+		[SecurityCritical]
+		[DebuggerStepThrough]
+		internal static hg* SetProxy(hg* instance, CVersatileCustomMessageBox.delegate_proxy_type t)
+		{
+			IntPtr pointer = (IntPtr)(*((GCHandle**)instance));
+			GCHandle handle = (GCHandle)pointer;
+			handle.Target = t;
+			return instance;
+		}
+
+		[SecurityCritical]
+		[DebuggerStepThrough]
+		internal static void FreeProxy(hg* instance)
+		{
+			IntPtr pointer = (IntPtr)(*((GCHandle**)instance));
+			GCHandle handle = (GCHandle)pointer;
+			handle.Free();
+			*((GCHandle**)instance) = null;
+		}
+
+		[SecuritySafeCritical]
+		[DebuggerStepThrough]
+		internal static hg* ConstructProxyRoot(hg* instance)
+		{
+			IntPtr pointer = (IntPtr)GCHandle.Alloc(null);
+			*((GCHandle**)instance) = (GCHandle*)pointer.ToPointer();
+			return instance;
+		}
+
+		internal static std.hh* GetListHead(std.he* list)
+		{
+			return *((std.hh**)((byte*)list + 36));
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		internal static bool IsListEmpty(std.he* list)
+		{
+			return *((int*)((byte*)list + 36)) == 0;
+		}
+
+		internal static void DestructListBase(std.he* list)
+		{
+			cae(list);
+		}
+
+		internal static std.he* ConstructListBase(std.he* list)
+		{
+			*((std.hh**)((byte*)list + 36)) = null;
+			return list;
+		}
+
+		/// <summary>
+		/// If the new box is the one already held, nothing happens, so it is not disposed and then
+		/// reused. Otherwise the old box is disposed when it implements IDisposable, and only then
+		/// is the new target stored.
+		/// </summary>
+		internal static void ResetMessageBox(msclr.hc* instance, SnagitCommonDotNet.Utilities.VersatileCustomMessageBox _new_ptr)
+		{
+			if (GetRootTarget(((hf*)instance)) != _new_ptr)
+			{
+				if (GetRootTarget(((hf*)instance)) != null)
+				{
+					IDisposable disposable = GetRootTarget(((hf*)instance)) as IDisposable;
+					if (disposable != null)
+					{
+						disposable.Dispose();
+					}
+				}
+				SetRootTarget(((hf*)instance), _new_ptr);
+			}
+		}
+
+		internal static void SetListHead(std.he* list, std.hh* _Ptr)
+		{
+			*((std.hh**)((byte*)list + 36)) = _Ptr;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		internal static bool IsListHeadSelf(std.he* list)
+		{
+			// This check is true only when the head pointer refers back to the list object itself.
+			return *((std.he**)((byte*)list + 36)) == list;
+		}
+
+		[SecurityCritical]
+		[DebuggerStepThrough]
+		internal static hf* SetRootTarget(hf* instance, SnagitCommonDotNet.Utilities.VersatileCustomMessageBox t)
+		{
+			IntPtr pointer = (IntPtr)(*((GCHandle**)instance));
+			GCHandle handle = (GCHandle)pointer;
+			handle.Target = t;
+			return instance;
+		}
+
+		internal static void* ListAsVoid(std.he* list)
+		{
+			return list;
+		}
+
+		internal static uint* ForwardUInt(uint* _Arg)
+		{
+			return _Arg;
+		}
+
+		internal static void SwapList(std.hb* list, std.hb* _Right)
+		{
+			caq(((std.he*)list), ((std.he*)_Right));
+		}
+
+		internal static void* ListBaseAsVoid(std.he* instance)
+		{
+			return instance;
+		}
+
+		internal static std.hb* ForwardList(std.hb* _Arg)
+		{
+			return _Arg;
+		}
+
+		internal static std.he* ForwardListBase(std.he* _Arg)
+		{
+			return _Arg;
+		}
+
+		/// <summary>
+		/// The 56 bytes match the native message box layout, which ends with the count field at
+		/// offset 52.
+		/// </summary>
+		internal static IVersatileCustomMessageBox* CreateVersatileCustomMessageBox()
+		{
+			CVersatileCustomMessageBox* messageBox;
+			CVersatileCustomMessageBox* memory = ((CVersatileCustomMessageBox*)@new(56u));
+			bool constructed = false;
+			try
+			{
+				if (memory != null)
+				{
+					messageBox = bza(memory);
+					constructed = true;
+				}
+				else
+				{
+					messageBox = null;
+					constructed = true;
+				}
+			}
+			finally
+			{
+				if (!constructed)
+				{
+					delete(memory, 56u);
+				}
+			}
+			return ((IVersatileCustomMessageBox*)messageBox);
+		}
+
+		/// <summary>
+		/// Each of these methods registers a native cleanup routine to run at module exit. Exit
+		/// handlers usually run in reverse order of registration.
+		/// </summary>
+		internal static void RegisterCleanup1()
+		{
+			_atexit_m((delegate*<void>)(&cax));
+		}
+
+		internal static void RegisterCleanup2()
+		{
+			_atexit_m((delegate*<void>)(&caz));
+		}
+
+		internal static void RegisterCleanup3()
+		{
+			_atexit_m((delegate*<void>)(&cbb));
+		}
+
+		internal static void RegisterCleanup4()
+		{
+			_atexit_m((delegate*<void>)(&cbd));
+		}
+
+		internal static void RegisterCleanup5()
+		{
+			_atexit_m((delegate*<void>)(&cbf));
+		}
+
+		internal static void RegisterCleanup6()
+		{
+			_atexit_m((delegate*<void>)(&cbh));
+		}
+
+		internal static void RegisterCleanup7()
+		{
+			_atexit_m((delegate*<void>)(&cbj));
+		}
+
+		internal static void RegisterCleanup8()
+		{
+			_atexit_m((delegate*<void>)(&cbl));
+		}
+
+		internal static void RegisterCleanup9()
+		{
+			_atexit_m((delegate*<void>)(&cbn));
+		}
+
+		internal static void RegisterCleanup10()
+		{
+			_atexit_m((delegate*<void>)(&cbp));
+		}
+
+		internal static void RegisterCleanup11()
+		{
+			_atexit_m((delegate*<void>)(&cbr));
+		}
+	}
+
+	/// <summary>
+	/// In order for managed clients to setup a managed controller as the one to use in the DependencyContainer, they need to register it, but that requires passing
+	/// pointers to native classes, which can't happen directly. This module is here for helping to wrap the managed controller to allow it to be registered nicely.
+	/// </summary>
+	internal unsafe partial class Module1
+	{
+		/// <summary>
+		/// The native controller pointer is wrapped so that managed code can resolve it by
+		/// interface. A later registration of the same interface may replace this one, depending on
+		/// the container.
+		/// </summary>
+		internal static void RegisterAccessoryManagerController(GeneratedClasses.IAccessoryManagerController* controller)
+		{
+			DependencyContainer.RegisterInstance<global::AccessoryManager.IAccessoryManagerController>(new ManagedAccessoryManagerControllerParameterWrapper(controller));
+		}
+	}
+
+	/// <summary>
+	/// In order for managed clients to setup a managed controller as the one to use in the DependencyContainer, they need to register it, but that requires passing
+	/// pointers to native classes, which can't happen directly. This module is here for helping to wrap the managed controller to allow it to be registered nicely.
+	/// </summary>
+	internal unsafe partial class Module1
+	{
+		internal static void RegisterShareHistoryController(GeneratedClasses.IShareHistoryController* controller)
+		{
+			DependencyContainer.RegisterInstance<SnagitCommonDotNet.IShareHistoryController>(new ManagedShareHistoryControllerParameterWrapper(controller));
+		}
+	}
+
+	/// <summary>
+	/// In order for managed clients to setup a managed controller as the one to use in the DependencyContainer, they need to register it, but that requires passing
+	/// pointers to native classes, which can't happen directly. This module is here for helping to wrap the managed controller to allow it to be registered nicely.
+	/// </summary>
+	internal unsafe partial class Module1
+	{
+		internal static void RegisterToasterController(GeneratedClasses.IToasterController* controller)
+		{
+			DependencyContainer.RegisterInstance<SnagitCommonDotNet.IToasterController>(new ManagedToasterControllerParameterWrapper(controller));
+		}
+	}
+
+	/// <summary>
+	/// In order for managed clients to setup a controller as the one to use in the DependencyContainer, they need to register it, but that requires passing
+	/// pointers to native classes, which can't happen directly. This module is here for helping to wrap the managed controller to allow it to be registered nicely.
+	/// </summary>
+	internal unsafe partial class Module1
+	{
+		internal static void RegisterAppUtilsController(GeneratedClasses.IAppUtilsController* controller)
+		{
+			DependencyContainer.RegisterInstance<SnagitCommonDotNet.Utilities.IAppUtilsController>(new ManagedAppUtilsControllerParameterWrapper(controller));
+		}
+	}
+
+	/// <summary>
+	/// In order for managed clients to setup a controller as the one to use in the DependencyContainer, they need to register it, but that requires passing
+	/// pointers to native classes, which can't happen directly. This module is here for helping to wrap the managed controller to allow it to be registered nicely.
+	/// </summary>
+	internal unsafe partial class Module1
+	{
+		internal static void RegisterIPCNotifyController(GeneratedClasses.IIPCNotifyController* controller)
+		{
+			DependencyContainer.RegisterInstance<SnagitCommonDotNet.Utilities.IIPCNotifyController>(new ManagedIPCNotifyControllerParameterWrapper(controller));
+		}
+	}
+
+	/// <summary>
+	/// In order for managed clients to setup a controller as the one to use in the DependencyContainer, they need to register it, but that requires passing
+	/// pointers to native classes, which can't happen directly. This module is here for helping to wrap the managed controller to allow it to be registered nicely.
+	/// </summary>
+	internal unsafe partial class Module1
+	{
+		internal static void RegisterRedirect(GeneratedClasses.IRedirect* controller)
+		{
+			DependencyContainer.RegisterInstance<SnagitCommonDotNet.Utilities.IRedirect>(new ManagedRedirectParameterWrapper(controller));
+		}
+	}
+
+	/// <summary>
+	/// In order for managed clients to setup a controller as the one to use in the DependencyContainer, they need to register it, but that requires passing
+	/// pointers to native classes, which can't happen directly. This module is here for helping to wrap the managed controller to allow it to be registered nicely.
+	/// </summary>
+	internal unsafe partial class Module1
+	{
+		internal static void RegisterTrackerbirdController(GeneratedClasses.ITrackerbirdController* controller)
+		{
+			DependencyContainer.RegisterInstance<SnagitCommonDotNet.Trackerbird.ITrackerbirdController>(new ManagedTrackerbirdControllerParameterWrapper(controller));
+		}
+	}
+
+	/// <summary>
+	/// In order for managed clients to setup a managed controller as the one to use in the DependencyContainer, they need to register it, but that requires passing
+	/// pointers to native classes, which can't happen directly. This module is here for helping to wrap the managed controller to allow it to be registered nicely.
+	/// </summary>
+	internal unsafe partial class Module1
+	{
+		internal static void RegisterProgramOutputManagerController(GeneratedClasses.IProgramOutputManagerController* controller)
+		{
+			DependencyContainer.RegisterInstance<SnagitCommonDotNet.ProgramOutput.IProgramOutputManagerController>(new ManagedProgramOutputManagerControllerParameterWrapper(controller));
+		}
+	}
+
+	/// <summary>
+	/// In order for managed clients to setup a controller as the one to use in the DependencyContainer, they need to register it, but that requires passing
+	/// pointers to native classes, which can't happen directly. This module is here for helping to wrap the managed controller to allow it to be registered nicely.
+	/// </summary>
+	internal unsafe partial class Module1
+	{
+		internal static void RegisterFeatureSwitchController(GeneratedClasses.IFeatureSwitchController* controller)
+		{
+			DependencyContainer.RegisterInstance<SnagitCommonDotNet.FeatureSwitch.IFeatureSwitchController>(new ManagedFeatureSwitchControllerParameterWrapper(controller));
+		}
+	}
+
+	/// <summary>
+	/// In order for managed clients to setup a controller as the one to use in the DependencyContainer, they need to register it, but that requires passing
+	/// pointers to native classes, which can't happen directly. This module is here for helping to wrap the managed controller to allow it to be registered nicely.
+	/// </summary>
+	internal unsafe partial class Module1
+	{
+		internal static void RegisterIdentityController(GeneratedClasses.IIdentityController* controller)
+		{
+			DependencyContainer.RegisterInstance<SnagitCommonDotNet.FeatureSwitch.IIdentityController>(new ManagedIdentityControllerParameterWrapper(controller));
+		}
+	}
+
+	/// <summary>
+	/// In order for managed clients to setup a controller as the one to use in the DependencyContainer, they need to register it, but that requires passing
+	/// pointers to native classes, which can't happen directly. This module is here for helping to wrap the managed controller to allow it to be registered nicely.
+	/// </summary>
+	internal unsafe partial class Module1
+	{
+		internal static void RegisterAboutDialogController(GeneratedClasses.IAboutDialogController* controller)
+		{
+			DependencyContainer.RegisterInstance<SnagitCommonDotNet.About.IAboutDialogController>(new ManagedAboutDialogControllerParameterWrapper(controller));
+		}
+	}
+
+	internal unsafe partial class Module1
+	{
+		/// <summary>
+		/// Allocates and constructs the 8-byte native interop object. If construction throws, the
+		/// raw memory is freed, and allocation failure returns null. The caller owns the result.
+		/// </summary>
+		internal static GeneratedClasses.IAccessoryManagerInterop* CreateAccessoryManagerInterop()
+		{
+			GeneratedClasses.CAccessoryManagerInterop* retval;
+			GeneratedClasses.CAccessoryManagerInterop* memory = (GeneratedClasses.CAccessoryManagerInterop*)Module1.@new(8u);
+			bool constructed = false;
+			try
+			{
+				if (memory != null)
+				{
+					retval = btc(memory);
+					constructed = true;
+				}
+				else
+				{
+					retval = null;
+					constructed = true;
+				}
+			}
+			finally
+			{
+				if (!constructed)
+				{
+					Module1.delete(memory, 8u);
+				}
+			}
+			return ((GeneratedClasses.IAccessoryManagerInterop*)retval);
+		}
+	}
+
+	internal unsafe partial class Module1
+	{
+		internal static GeneratedClasses.IShareHistoryInterop* CreateShareHistoryInterop()
+		{
+			GeneratedClasses.CShareHistoryInterop* retval;
+			GeneratedClasses.CShareHistoryInterop* memory = (GeneratedClasses.CShareHistoryInterop*)@new(8u);
+			bool constructed = false;
+			try
+			{
+				if (memory != null)
+				{
+					retval = btp(memory);
+					constructed = true;
+				}
+				else
+				{
+					retval = null;
+					constructed = true;
+				}
+			}
+			finally
+			{
+				if (!constructed)
+				{
+					delete(memory, 8u);
+				}
+			}
+			return ((GeneratedClasses.IShareHistoryInterop*)retval);
+		}
+	}
+
+	internal unsafe partial class Module1
+	{
+		internal static GeneratedClasses.IToasterInterop* CreateToasterInterop()
+		{
+			GeneratedClasses.CToasterInterop* retval;
+			GeneratedClasses.CToasterInterop* memory = (GeneratedClasses.CToasterInterop*)@new(8u);
+			bool constructed = false;
+			try
+			{
+				if (memory != null)
+				{
+					retval = btw(memory);
+					constructed = true;
+				}
+				else
+				{
+					retval = null;
+					constructed = true;
+				}
+			}
+			finally
+			{
+				if (!constructed)
+				{
+					delete(memory, 8u);
+				}
+			}
+			return ((GeneratedClasses.IToasterInterop*)retval);
+		}
+	}
+}

@@ -1,0 +1,11 @@
+namespace FeatureSwitch
+{
+	/// <summary>
+	/// Values are fixed in code and do not change at run time.
+	/// </summary>
+	static class VersionConstants
+	{
+		public const string CurrYear = "2017";
+		public const string CurrVersion = "3.0.3.0";
+	}
+}
