@@ -136,11 +136,14 @@ namespace WebUtil
                     Listening = true;
                     listenerTimer.Elapsed += delegate
                     {
-                        if (listener != null)
+                        var timedOutListener = listener;
+                        if (timedOutListener != null)
                         {
-                            CloseConnection(listener);
+                            // marked and canceled before closing, so the accept callback that the
+                            // close wakes can't end the sign-in as a failure first
                             _timedOut = true;
                             CancelSignIn();
+                            CloseConnection(timedOutListener);
                         }
                     };
                     listenerTimer.Start();

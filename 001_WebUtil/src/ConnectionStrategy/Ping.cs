@@ -1,5 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Net.NetworkInformation;
+using System.Net.Sockets;
 using WebUtil.Interfaces;
 
 namespace WebUtil.ConnectionStrategy
@@ -20,6 +21,10 @@ namespace WebUtil.ConnectionStrategy
                 catch (PingException) // DNS lookup failed
                 {
                     // just eat the exception (no one wants to see it in their log or whatever)
+                }
+                catch (SocketException) // DNS lookup failed, as Mono reports it
+                {
+                    // eaten as well, for the same reason
                 }
 
                 if (reply == null)
