@@ -1,10 +1,16 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using ManagedProviders;
+using ManagedProviders.Availability;
+using TechSmith.CloudServices.Api;
+using TechSmith.CloudServices.Api.Apis.Library.Model;
 using WebUtil;
 using WebUtil.Interfaces;
 
@@ -18,6 +24,7 @@ namespace Example
         private static void Main()
         {
             WebUtilSection();
+            EntitlementSection();
         }
 
         private static void WebUtilSection()
@@ -34,6 +41,57 @@ namespace Example
             Console.WriteLine($"sign-in callback received: {callback.Result}");
             Console.WriteLine($"the browser got back: {browser.Page.Result}");
             Console.WriteLine($"Connection.Available(): {Connection.Available()}");
+        }
+
+        private static void EntitlementSection()
+        {
+            Console.WriteLine("== ManagedProviders");
+            // The cloud stand-in holds the user's account; its licence answer refuses every feature.
+            StandInCloud.RegisterAccount("example-token", new UserDestination
+            {
+                Description = "Example team share",
+                Attributes = { [DestinationAttributes.DestinationUrl] = "https://share.example/team" }
+            });
+            var app = new ExampleApp();
+            app.RegisterFeature("example", "ContentCreator", true);
+            app.RegisterFeature("example", "WebAssembly", true);
+            Console.WriteLine($"before sign-in: {app.SupportInfo("example")}, ContentCreator enabled: {app.IsFeatureEnabled("example", "ContentCreator")}");
+            app.OnSignedIn("example");
+            app.Answered.Wait(TimeSpan.FromSeconds(30));
+            Console.WriteLine($"after sign-in: {app.SupportInfo("example")}, ContentCreator enabled: {app.IsFeatureEnabled("example", "ContentCreator")}");
+        }
+
+        /// <summary>
+        /// The application's entitlement provider: a signed-in, online user with a cache folder of
+        /// its own.
+        /// </summary>
+        private sealed class ExampleApp : PresentEntitlement
+        {
+            public readonly ManualResetEventSlim Answered = new ManualResetEventSlim();
+
+            public override ServerEnum Server() => ServerEnum.Live;
+            public override void GetCloudClientKeys(out string id, out string secret) { id = "example-client"; secret = "example-secret"; }
+            public override void GetCacheFolder(out string path) => Directory.CreateDirectory(path = Path.Combine(Path.GetTempPath(), "example-entitlements"));
+            public override Token GetAccessToken() => new Token { Access = "example-token", TokenType = "bearer" };
+            public override Destination SelectDestination(IList<Destination> items)
+            {
+                Console.WriteLine($"destinations offered: {string.Join(", ", items.Select(item => item.Description))}; choosing the first");
+                return items.First();
+            }
+            public override ExpirationResponse ExpiredPrompt(ExpirationKind type) => ExpirationResponse.Cancel;
+            public override void EntitlementsGranted() => Notice("entitlements answered (granted)");
+            public override void EntitlementsTerminated() => Notice("entitlements terminated");
+            public override void EntitlementsCanceled() => Notice("entitlements canceled");
+            public override void EntitlementsError() => Notice("entitlements error");
+            public override void EntitlementsOffline() => Notice("entitlements offline");
+            public override bool IsSignedIn() => true;
+            public override bool IsOffline() => false;
+
+            private void Notice(string text)
+            {
+                Console.WriteLine(text);
+                Answered.Set();
+            }
         }
 
         private sealed class SignInCallback : IAuthorizationCallback
