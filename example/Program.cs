@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using FeatureSwitchManaged;
 using ManagedProviders;
 using ManagedProviders.Availability;
 using TechSmith.CloudServices.Api;
@@ -24,7 +25,8 @@ namespace Example
         private static void Main()
         {
             WebUtilSection();
-            EntitlementSection();
+            var entitlements = EntitlementSection();
+            FeatureSwitchSection(entitlements);
         }
 
         private static void WebUtilSection()
@@ -43,7 +45,7 @@ namespace Example
             Console.WriteLine($"Connection.Available(): {Connection.Available()}");
         }
 
-        private static void EntitlementSection()
+        private static ExampleApp EntitlementSection()
         {
             Console.WriteLine("== ManagedProviders");
             // The cloud stand-in holds the user's account; its licence answer refuses every feature.
@@ -59,6 +61,30 @@ namespace Example
             app.OnSignedIn("example");
             app.Answered.Wait(TimeSpan.FromSeconds(30));
             Console.WriteLine($"after sign-in: {app.SupportInfo("example")}, ContentCreator enabled: {app.IsFeatureEnabled("example", "ContentCreator")}");
+            return app;
+        }
+
+        private static void FeatureSwitchSection(ExampleApp entitlements)
+        {
+            Console.WriteLine("== FeatureSwitchManaged");
+            var switches = new ManagedFeatureSwitch(ManagedFeatureSwitch.AppName.snagit, ManagedFeatureSwitch.FeatureSwitchProvider.JSONProvider);
+            switches.m_FeatureSwitchDelegate += () => Console.WriteLine("feature switches updated");
+            switches.RegisterFeature("NewEditor", false);
+            Console.WriteLine($"JSON provider, NewEditor: {switches.IsFeatureEnabled("NewEditor")}");
+            var file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "TechSmith", "snagit", "FeatureSwitches.json");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, "{ \"NewEditor\": true }");
+            switches.SetActiveProvider(ManagedFeatureSwitch.FeatureSwitchProvider.JSONProvider);
+            Console.WriteLine($"after switching it on in {file}: {switches.IsFeatureEnabled("NewEditor")}");
+            File.Delete(file);
+
+            // The application's entitlement provider answers as the custom provider.
+            switches.RegisterProvider(entitlements);
+            switches.RegisterFeature("ContentCreator", true);
+            entitlements.Answered.Reset();
+            entitlements.OnSignedIn("snagit");
+            entitlements.Answered.Wait(TimeSpan.FromSeconds(30));
+            Console.WriteLine($"custom provider {entitlements.Name()}, ContentCreator: {switches.IsFeatureEnabled("ContentCreator")} ({entitlements.SupportInfo("snagit")})");
         }
 
         /// <summary>

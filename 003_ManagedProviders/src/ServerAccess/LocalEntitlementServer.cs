@@ -19,7 +19,7 @@ namespace ManagedProviders.ServerAccess
         /// </summary>
         private Destinations _destinations = new Destinations();
         private EntitlementsTable _entitlements = new EntitlementsTable();
-        private const string _subFolder = "TechSmith";
+        public const string _subFolder = "TechSmith";
 
         public class Destinations
         {

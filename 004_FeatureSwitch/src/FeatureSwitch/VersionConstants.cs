@@ -1,3 +1,5 @@
+[assembly: System.Reflection.AssemblyVersion(FeatureSwitch.VersionConstants.CurrVersion)]
+
 namespace FeatureSwitch
 {
     /// <summary>
