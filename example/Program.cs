@@ -4,12 +4,15 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using FeatureSwitchManaged;
 using ManagedProviders;
 using ManagedProviders.Availability;
+using SnagitCommonDotNet;
+using SnagitCommonInterop;
 using TechSmith.CloudServices.Api;
 using TechSmith.CloudServices.Api.Apis.Library.Model;
 using WebUtil;
@@ -27,6 +30,7 @@ namespace Example
             WebUtilSection();
             var entitlements = EntitlementSection();
             FeatureSwitchSection(entitlements);
+            InteropSection();
         }
 
         private static void WebUtilSection()
@@ -118,6 +122,35 @@ namespace Example
                 Console.WriteLine(text);
                 Answered.Set();
             }
+        }
+
+        /// <summary>
+        /// The native host's part: it roots a managed toaster in its native toaster object, shows a
+        /// toast through the module and frees the root.
+        /// </summary>
+        private static unsafe void InteropSection()
+        {
+            Console.WriteLine("== Interop module");
+            var owner = (GeneratedClasses.CToasterInterop*)Module1.CreateToasterInterop();
+            var root = (ToasterRoot*)((byte*)owner + 4);
+            Module1.InitRoot(root, new ConsoleToaster());
+            var title = Marshal.StringToHGlobalUni("Capture saved");
+            var body = Marshal.StringToHGlobalUni("Saved to your library");
+            var clipboard = Marshal.StringToHGlobalUni("https://share.example/1");
+            Module1.ShowToaster(owner, (ATL.CStringW*)title, (ATL.CStringW*)body, null, true, (ATL.CStringW*)clipboard, false);
+            Module1.FreeRoot(root);
+            Console.WriteLine($"root freed: {*(IntPtr*)root == IntPtr.Zero}");
+            Marshal.FreeHGlobal(title);
+            Marshal.FreeHGlobal(body);
+            Marshal.FreeHGlobal(clipboard);
+        }
+
+        private sealed class ConsoleToaster : IToasterInterop
+        {
+            public void CreateToasterControls(IToasterController controller) { }
+
+            public void ShowToaster(string title, string body, IntPtr iconHandle, bool canBeClicked, string clipboardStr, bool isFromOutput) =>
+                Console.WriteLine($"managed toaster shows: \"{title}\" / \"{body}\" (clipboard: {clipboardStr})");
         }
 
         private sealed class SignInCallback : IAuthorizationCallback

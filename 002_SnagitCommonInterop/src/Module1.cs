@@ -4,6 +4,8 @@ using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Security;
 
+namespace SnagitCommonInterop;
+
 internal partial class Module1
 {
     /// <summary>
@@ -85,6 +87,27 @@ internal partial class Module1
         return *(GeneratedClasses.CAccessoryMenuItem***)((byte*)array + ArrayDataOffset);
     }
 
+    /// <summary>
+    /// A null element gives null. The view models carry no fields that are copied here.
+    /// </summary>
+    internal static unsafe AccessoryManager.AccessoryVm ToManaged(GeneratedClasses.CAccessoryVm* source)
+    {
+        if (source == null)
+        {
+            return null;
+        }
+        return new AccessoryManager.AccessoryVm();
+    }
+
+    internal static unsafe AccessoryManager.AccessoryMenuItem ToManaged(GeneratedClasses.CAccessoryMenuItem* source)
+    {
+        if (source == null)
+        {
+            return null;
+        }
+        return new AccessoryManager.AccessoryMenuItem();
+    }
+
     [SecurityCritical]
     [DebuggerStepThrough]
     internal static unsafe ScreencastInfoDialogRoot* AssignRoot(ScreencastInfoDialogRoot* root, SnagitCommonDotNet.ScreencastInfoDialog target)
@@ -96,9 +119,77 @@ internal partial class Module1
         return root;
     }
 
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe AboutDialogRoot* AssignRoot(AboutDialogRoot* root, SnagitCommonDotNet.About.IAboutDialog target)
+    {
+        GCHandle handle = GCHandle.FromIntPtr(*(IntPtr*)root);
+        handle.Target = target;
+        return root;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe FeatureSwitchRoot* AssignRoot(FeatureSwitchRoot* root, SnagitCommonDotNet.FeatureSwitch.IFeatureSwitch target)
+    {
+        GCHandle handle = GCHandle.FromIntPtr(*(IntPtr*)root);
+        handle.Target = target;
+        return root;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe RegistryConfigRoot* AssignRoot(RegistryConfigRoot* root, SnagitCommonDotNet.Registry.IRegistryConfig target)
+    {
+        GCHandle handle = GCHandle.FromIntPtr(*(IntPtr*)root);
+        handle.Target = target;
+        return root;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe AppUtilsRoot* AssignRoot(AppUtilsRoot* root, SnagitCommonDotNet.Utilities.IDotNetAppUtils target)
+    {
+        GCHandle handle = GCHandle.FromIntPtr(*(IntPtr*)root);
+        handle.Target = target;
+        return root;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe ToasterRoot* AssignRoot(ToasterRoot* root, SnagitCommonDotNet.IToasterInterop target)
+    {
+        GCHandle handle = GCHandle.FromIntPtr(*(IntPtr*)root);
+        handle.Target = target;
+        return root;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe ShareHistoryRoot* AssignRoot(ShareHistoryRoot* root, SnagitCommonDotNet.IShareHistoryInterop target)
+    {
+        GCHandle handle = GCHandle.FromIntPtr(*(IntPtr*)root);
+        handle.Target = target;
+        return root;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe AccessoryManagerRoot* AssignRoot(AccessoryManagerRoot* root, AccessoryManager.IAccessoryManagerInterop target)
+    {
+        GCHandle handle = GCHandle.FromIntPtr(*(IntPtr*)root);
+        handle.Target = target;
+        return root;
+    }
+
     internal static unsafe void CopyConstruct(std.ValueHolder* target, std.ValueHolder* source)
     {
         CopyConstruct((std.ValueHolderBase*)target, (std.ValueHolderBase*)source);
+    }
+
+    internal static unsafe std.ValueHolderBase* CopyConstruct(std.ValueHolderBase* target, std.ValueHolderBase* source)
+    {
+        return target;
     }
 
     internal static unsafe std.ValueHolder* Forward(std.ValueHolder* value)
@@ -888,6 +979,57 @@ internal partial class Module1
                 disposable.Dispose();
             }
             AssignRoot((AppUtilsRoot*)root, newTarget);
+        }
+    }
+
+    /// <summary>
+    /// Same rules as the about-dialog Reset.
+    /// </summary>
+    internal static unsafe void Reset(msclr.AutoToasterRoot* root, SnagitCommonDotNet.IToasterInterop newTarget)
+    {
+        SnagitCommonDotNet.IToasterInterop current = GetTarget((ToasterRoot*)root);
+        if (!ReferenceEquals(current, newTarget))
+        {
+            IDisposable disposable = current as IDisposable;
+            if (disposable != null)
+            {
+                disposable.Dispose();
+            }
+            AssignRoot((ToasterRoot*)root, newTarget);
+        }
+    }
+
+    /// <summary>
+    /// Same rules as the about-dialog Reset.
+    /// </summary>
+    internal static unsafe void Reset(msclr.AutoShareHistoryRoot* root, SnagitCommonDotNet.IShareHistoryInterop newTarget)
+    {
+        SnagitCommonDotNet.IShareHistoryInterop current = GetTarget((ShareHistoryRoot*)root);
+        if (!ReferenceEquals(current, newTarget))
+        {
+            IDisposable disposable = current as IDisposable;
+            if (disposable != null)
+            {
+                disposable.Dispose();
+            }
+            AssignRoot((ShareHistoryRoot*)root, newTarget);
+        }
+    }
+
+    /// <summary>
+    /// Same rules as the about-dialog Reset.
+    /// </summary>
+    internal static unsafe void Reset(msclr.AutoAccessoryManagerRoot* root, AccessoryManager.IAccessoryManagerInterop newTarget)
+    {
+        AccessoryManager.IAccessoryManagerInterop current = GetTarget((AccessoryManagerRoot*)root);
+        if (!ReferenceEquals(current, newTarget))
+        {
+            IDisposable disposable = current as IDisposable;
+            if (disposable != null)
+            {
+                disposable.Dispose();
+            }
+            AssignRoot((AccessoryManagerRoot*)root, newTarget);
         }
     }
 }

@@ -29,8 +29,24 @@ namespace SnagitCommonInterop
 
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
-		[DllImport("", CallingConvention = CallingConvention.StdCall, SetLastError = true, EntryPoint = "")]
+		[DllImport("mfc140u.dll", CallingConvention = CallingConvention.StdCall, SetLastError = true, EntryPoint = "?AfxThrowInvalidArgException@@YGXXZ")]
 		internal static extern void AfxThrowInvalidArgException();
+
+		/// <summary>
+		/// A native COLORREF (0x00BBGGRR) to the view models' opaque colour.
+		/// </summary>
+		internal static System.Drawing.Color byi(int colorRef)
+		{
+			return System.Drawing.Color.FromArgb(colorRef & 0xFF, (colorRef >> 8) & 0xFF, (colorRef >> 16) & 0xFF);
+		}
+
+		/// <summary>
+		/// The view models' colour to a native COLORREF (0x00BBGGRR); alpha is dropped.
+		/// </summary>
+		internal static int byh(System.Drawing.Color color)
+		{
+			return color.R | (color.G << 8) | (color.B << 16);
+		}
 
 		internal static SnagitCommonDotNet.EffectVms.EffectColorReplacement ToManaged(GeneratedClasses.CEffectColorReplacement* source)
 		{
@@ -418,7 +434,7 @@ namespace SnagitCommonInterop
 			}
 			var dest = new SnagitCommonDotNet.EffectVms.EffectSettingsWatermark();
 			// The path is an ATL string embedded at offset 8 and converted to a managed string.
-			dest.FilePath = bsv(((ATL.fi*)((byte*)source + 8)));
+			dest.FilePath = MarshalString((ATL.CStringW*)((byte*)source + 8));
 			dest.HorizontalOffset = *((double*)((byte*)source + 16));
 			dest.VerticalOffset = *((double*)((byte*)source + 24));
 			dest.ImageScale = *((double*)((byte*)source + 32));
@@ -527,7 +543,7 @@ namespace SnagitCommonInterop
 		/// </summary>
 		internal static void InitializeMessageBox(CVersatileCustomMessageBox* instance, VersatileCustomMessageBoxData* data)
 		{
-			var messageBox = new SnagitCommonDotNet.Utilities.VersatileCustomMessageBox(bsv(((ATL.fi*)data)), bsv(((ATL.fi*)((byte*)data + 4))));
+			var messageBox = new SnagitCommonDotNet.Utilities.VersatileCustomMessageBox(MarshalString((ATL.CStringW*)data), MarshalString((ATL.CStringW*)((byte*)data + 4)));
 			ResetMessageBox((msclr.hc*)((byte*)instance + 12), messageBox);
 		}
 
