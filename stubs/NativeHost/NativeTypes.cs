@@ -88,7 +88,6 @@ namespace ATL
 {
     internal struct CSimpleStringW { }
     internal struct CStringW { }
-    internal struct fi { }
 }
 
 namespace std
