@@ -74,18 +74,24 @@ namespace Tests
         [InlineData("no destinations", "EntitlementsTerminated")]
         [InlineData("no selection", "EntitlementsCanceled")]
         [InlineData("malformed destination", "EntitlementsError")]
+        [InlineData("unknown token", "EntitlementsTerminated")]
         public void SignInFailures(string failure, string notice)
         {
             StandInCloud.RegisterAccount("empty-token");
             StandInCloud.RegisterAccount("malformed-token", CloudDestination("not a url"));
             StandInCloud.RegisterAccount("good-token", CloudDestination("https://share.example/team"));
-            var provider = RegisteredApp("failing", failure == "no destinations" ? "empty-token" : failure == "malformed destination" ? "malformed-token" : "good-token");
+            var provider = RegisteredApp("failing", failure == "no destinations" ? "empty-token" : failure == "malformed destination" ? "malformed-token" : failure == "unknown token" ? "unknown-token" : "good-token");
             if (failure == "no token")
                 provider.AccessToken = null;
             if (failure == "no selection")
                 provider.Choose = items => null;
 
             Assert.Equal(notice, provider.SignIn("failing"));
+            Assert.False(provider.IsFeatureEnabled("failing", "ContentCreator"));
+            if (failure != "unknown token")
+                return;
+            provider.AccessToken = "good-token";
+            Assert.Equal("EntitlementsGranted", provider.SignIn("failing"));
             Assert.False(provider.IsFeatureEnabled("failing", "ContentCreator"));
         }
 

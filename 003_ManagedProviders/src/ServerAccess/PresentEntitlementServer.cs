@@ -67,7 +67,7 @@ namespace ManagedProviders.ServerAccess
 			var task = new LibraryApi(provider, apiConfig).GetUserDestinationsAsync(new[] {DestinationType.CloudShare});
 			// Blocks the caller for up to one minute. If the wait times out, the task is neither
 			// faulted nor canceled, so the Result read below blocks until the call finishes.
-			task.Wait(TimeSpan.FromMinutes(1));
+			((IAsyncResult)task).AsyncWaitHandle.WaitOne(TimeSpan.FromMinutes(1));
 
 			// A failed or canceled call yields an empty list rather than an exception, so callers
 			// cannot tell an error from a user with no destinations.
