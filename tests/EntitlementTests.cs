@@ -10,6 +10,9 @@ using Xunit;
 
 namespace Tests
 {
+    // Mono makes the user's data-protection key on its first use, and two threads at once can
+    // each make one, so the classes that encrypt the cache share a collection and never run together.
+    [Collection("Encrypted cache")]
     public class EntitlementTests : IDisposable
     {
         private readonly string _cacheFolder = Path.Combine(Path.GetTempPath(), "entitlements-" + Guid.NewGuid().ToString("N"));

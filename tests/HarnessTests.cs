@@ -8,6 +8,8 @@ namespace Tests
     /// The "_harness" app reads its XML tables from the user's application-data folder, which
     /// these tests share, so they run one at a time in this class.
     /// </summary>
+    // It shares EntitlementTests' collection: see the comment there.
+    [Collection("Encrypted cache")]
     public class HarnessTests : IDisposable
     {
         private readonly string _cacheFolder = Path.Combine(Path.GetTempPath(), "harness-" + Guid.NewGuid().ToString("N"));
