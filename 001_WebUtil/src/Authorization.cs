@@ -305,8 +305,7 @@ namespace WebUtil
 
         public void Dispose()
         {
-            _resetEvent.Reset();
-            _resetEvent.Dispose();
+            // _resetEvent is left alone: the listener task and the socket callbacks may still use it.
             _cancelTokenSrc.Dispose();
         }
     }
