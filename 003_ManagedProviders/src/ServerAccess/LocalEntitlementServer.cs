@@ -139,7 +139,7 @@ namespace ManagedProviders.ServerAccess
                         // Loaded into memory first so the file handle is freed before parsing.
                         fileStream.CopyTo(stream);
                         stream.Position = 0;
-                        var serializer = XmlSerializer.FromTypes(new[] { typeof(Destinations) })[0];
+                        var serializer = new XmlSerializer(typeof(Destinations));
                         using (var xmlreader = new XmlTextReader(stream))
                         {
                             // No external resolution and no DTDs, so the file cannot pull in
@@ -163,7 +163,7 @@ namespace ManagedProviders.ServerAccess
         {
             try
             {
-                var serializer = XmlSerializer.FromTypes(new[] { typeof(Destinations) })[0];
+                var serializer = new XmlSerializer(typeof(Destinations));
                 var namespaces = new XmlSerializerNamespaces();
                 // Empty prefix and namespace keep the xsi and xsd declarations out of the written
                 // root.
@@ -179,8 +179,7 @@ namespace ManagedProviders.ServerAccess
                         // The writer is flushed only on dispose, so data still buffered at this
                         // point may be missing from the file.
                         stream.Position = 0;
-                        // Throws if the TechSmith folder does not exist, and the catch swallows
-                        // it, so the defaults are not saved.
+                        Directory.CreateDirectory(Path.GetDirectoryName(filename));
                         using (Stream fileStream = new FileStream(filename, FileMode.Create))
                         {
                             stream.CopyTo(fileStream);
@@ -236,7 +235,7 @@ namespace ManagedProviders.ServerAccess
                     {
                         fileStream.CopyTo(stream);
                         stream.Position = 0;
-                        var serializer = XmlSerializer.FromTypes(new[] { typeof(EntitlementsTable) })[0];
+                        var serializer = new XmlSerializer(typeof(EntitlementsTable));
                         using (var xmlreader = new XmlTextReader(stream))
                         {
                             xmlreader.XmlResolver = null;
@@ -257,7 +256,7 @@ namespace ManagedProviders.ServerAccess
         {
             try
             {
-                var serializer = XmlSerializer.FromTypes(new[] { typeof(EntitlementsTable) })[0];
+                var serializer = new XmlSerializer(typeof(EntitlementsTable));
                 var namespaces = new XmlSerializerNamespaces();
                 namespaces.Add(string.Empty, string.Empty);
                 using (MemoryStream stream = new MemoryStream())
@@ -269,6 +268,7 @@ namespace ManagedProviders.ServerAccess
                         xmlwriter.Formatting = Formatting.Indented;
                         serializer.Serialize(xmlwriter, data, namespaces);
                         stream.Position = 0;
+                        Directory.CreateDirectory(Path.GetDirectoryName(filename));
                         using (Stream fileStream = new FileStream(filename, FileMode.Create))
                         {
                             stream.CopyTo(fileStream);

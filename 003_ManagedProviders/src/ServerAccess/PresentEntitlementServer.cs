@@ -65,13 +65,12 @@ namespace ManagedProviders.ServerAccess
 			var provider = new ReinstateAccessTokenProvider(Convert(token), config);
 
 			var task = new LibraryApi(provider, apiConfig).GetUserDestinationsAsync(new[] {DestinationType.CloudShare});
-			// Blocks the caller for up to one minute. If the wait times out, the task is neither
-			// faulted nor canceled, so the Result read below blocks until the call finishes.
+			// Blocks the caller for up to one minute.
 			((IAsyncResult)task).AsyncWaitHandle.WaitOne(TimeSpan.FromMinutes(1));
 
-			// A failed or canceled call yields an empty list rather than an exception, so callers
-			// cannot tell an error from a user with no destinations.
-			if (!(task.IsFaulted || task.IsCanceled))
+			// A failed, canceled or unfinished call yields an empty list rather than an exception,
+			// so callers cannot tell an error from a user with no destinations.
+			if (task.IsCompleted && !(task.IsFaulted || task.IsCanceled))
 			{
 				// Indexing Attributes throws if a destination has no URL attribute.
 				destinations.AddRange(task.Result.Select(destination => new Destination
@@ -124,10 +123,10 @@ namespace ManagedProviders.ServerAccess
 			presentationClient.GetEntitlementsAsync(features)
 				.ContinueWith(t =>
 				{
-					if(t.IsFaulted)
+					if(t.IsFaulted || t.IsCanceled)
 					{
-						// Guards against a faulted task reporting no exception, so the returned
-						// task cannot stay incomplete.
+						// A canceled call, like a faulted task reporting no exception, is passed on
+						// as a failure, so the returned task cannot stay incomplete.
 						if(t.Exception == null)
 						{
 							taskResult.TrySetException(new UnexpectedServerResponseException("Entitlements call fail, unknown exception returned"));
@@ -140,10 +139,17 @@ namespace ManagedProviders.ServerAccess
 					else
 					{
 						// Only the exact text "enabled" in any letter case counts as on; any other
-						// value maps to false. A feature name not in the two known ones makes
-						// Convert throw inside the continuation.
-						entitlements.AddRange(t.Result.Select(entitlement => new KeyValuePair<Entitlement.Feature, bool>(Convert(entitlement.Key), entitlement.Value.ToLowerInvariant() == "enabled")));
-						taskResult.SetResult(entitlements);
+						// value maps to false. A feature name not in the two known ones, or a null
+						// value, fails the returned task.
+						try
+						{
+							entitlements.AddRange(t.Result.Select(entitlement => new KeyValuePair<Entitlement.Feature, bool>(Convert(entitlement.Key), entitlement.Value.ToLowerInvariant() == "enabled")));
+							taskResult.SetResult(entitlements);
+						}
+						catch(Exception e)
+						{
+							taskResult.TrySetException(e);
+						}
 					}
 				});
 
@@ -175,7 +181,7 @@ namespace ManagedProviders.ServerAccess
 			{
 				return Entitlement.Feature.WebAssembly;
 			}
-			throw new ArgumentException("Unknown feature name", name);
+			throw new ArgumentException("Unknown feature name: " + name, nameof(name));
 		}
 
 		/// <summary>
