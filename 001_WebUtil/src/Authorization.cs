@@ -63,7 +63,7 @@ namespace WebUtil
         public Task SignInAsync(Uri requestUrl)
         {
             if (Listening)
-                return null;
+                return Task.CompletedTask;
 
             _timedOut = false;
 
@@ -128,9 +128,10 @@ namespace WebUtil
             _cancelTokenSrc = new CancellationTokenSource();
             var authTask = new Task<string>(() =>
             {
+                Socket listener = null;
                 try
                 {
-                    var listener = new Socket(_ipEndPoint.Address.AddressFamily, SocketType.Stream, ProtocolType.IP);
+                    listener = new Socket(_ipEndPoint.Address.AddressFamily, SocketType.Stream, ProtocolType.IP);
                     listener.Bind(_ipEndPoint);
                     listener.Listen(100);
                     Listening = true;
@@ -191,6 +192,7 @@ namespace WebUtil
                 }
                 catch (SocketException se)
                 {
+                    listener?.Close();
                     throw new AuthorizationException(se); // couldn't bind to socket
                 }
                 catch (ArgumentNullException ane)
@@ -257,6 +259,7 @@ namespace WebUtil
             catch (SocketException se)
             {
                 bundle.AsyncException = se;
+                worker.Close();
                 _resetEvent.Set();
             }
             catch (ObjectDisposedException ode)
@@ -285,6 +288,7 @@ namespace WebUtil
             catch (SocketException se)
             {
                 bundle.AsyncException = se;
+                worker.Close();
             }
             catch (ObjectDisposedException ode)
             {
@@ -306,7 +310,7 @@ namespace WebUtil
         public void Dispose()
         {
             // _resetEvent is left alone: the listener task and the socket callbacks may still use it.
-            _cancelTokenSrc.Dispose();
+            _cancelTokenSrc?.Dispose();
         }
     }
 }

@@ -72,7 +72,7 @@ namespace WebUtil
 
             var paramData = queryString.Substring(paramStartIndex);
 
-            return paramData.Split( new[] { NeverTranslateNS.NeverTranslateClass.NeverTranslate("&") }, StringSplitOptions.RemoveEmptyEntries)[0];
+            return paramData.Split( new[] { NeverTranslateNS.NeverTranslateClass.NeverTranslate("&") }, StringSplitOptions.None)[0];
         }
     }
 }
