@@ -24,22 +24,22 @@ namespace SnagitCommonInterop
 		}
 
 		// The native constructors: the host's objects start zeroed, so each returns its memory.
-		internal static GeneratedClasses.CEffectSettingsEdge* bof(GeneratedClasses.CEffectSettingsEdge* memory) => memory;
-		internal static GeneratedClasses.CEffectSettingsFilter* bmq(GeneratedClasses.CEffectSettingsFilter* memory) => memory;
-		internal static GeneratedClasses.CEffectSettingsRotation* bmu(GeneratedClasses.CEffectSettingsRotation* memory) => memory;
-		internal static GeneratedClasses.CEffectSettingsScale* bmy(GeneratedClasses.CEffectSettingsScale* memory) => memory;
-		internal static GeneratedClasses.CEffectSettingsShadow* bnc(GeneratedClasses.CEffectSettingsShadow* memory) => memory;
-		internal static GeneratedClasses.CEffectSettingsTrim* bng(GeneratedClasses.CEffectSettingsTrim* memory) => memory;
-		internal static CVersatileCustomMessageBox* bza(CVersatileCustomMessageBox* memory) => memory;
-		internal static GeneratedClasses.CAccessoryManagerInterop* btc(GeneratedClasses.CAccessoryManagerInterop* memory) => memory;
-		internal static GeneratedClasses.CShareHistoryInterop* btp(GeneratedClasses.CShareHistoryInterop* memory) => memory;
-		internal static GeneratedClasses.CToasterInterop* btw(GeneratedClasses.CToasterInterop* memory) => memory;
+		internal static GeneratedClasses.CEffectSettingsEdge* ConstructEffectSettingsEdge(GeneratedClasses.CEffectSettingsEdge* memory) => memory;
+		internal static GeneratedClasses.CEffectSettingsFilter* ConstructEffectSettingsFilter(GeneratedClasses.CEffectSettingsFilter* memory) => memory;
+		internal static GeneratedClasses.CEffectSettingsRotation* ConstructEffectSettingsRotation(GeneratedClasses.CEffectSettingsRotation* memory) => memory;
+		internal static GeneratedClasses.CEffectSettingsScale* ConstructEffectSettingsScale(GeneratedClasses.CEffectSettingsScale* memory) => memory;
+		internal static GeneratedClasses.CEffectSettingsShadow* ConstructEffectSettingsShadow(GeneratedClasses.CEffectSettingsShadow* memory) => memory;
+		internal static GeneratedClasses.CEffectSettingsTrim* ConstructEffectSettingsTrim(GeneratedClasses.CEffectSettingsTrim* memory) => memory;
+		internal static CVersatileCustomMessageBox* ConstructVersatileCustomMessageBox(CVersatileCustomMessageBox* memory) => memory;
+		internal static GeneratedClasses.CAccessoryManagerInterop* ConstructAccessoryManagerInterop(GeneratedClasses.CAccessoryManagerInterop* memory) => memory;
+		internal static GeneratedClasses.CShareHistoryInterop* ConstructShareHistoryInterop(GeneratedClasses.CShareHistoryInterop* memory) => memory;
+		internal static GeneratedClasses.CToasterInterop* ConstructToasterInterop(GeneratedClasses.CToasterInterop* memory) => memory;
 
 		/// <summary>
 		/// CArray::Add: the data pointer sits in the 32-bit slot at 4, the count at 8 and the
 		/// capacity at 12. A pointer that doesn't fit that slot, as in a 64-bit process, throws.
 		/// </summary>
-		internal static void byn(ep* array, WPFCommonControls.Direction direction)
+		internal static void Add(ep* array, WPFCommonControls.Direction direction)
 		{
 			var count = *(int*)((byte*)array + 8);
 			var data = (int*)*(int*)((byte*)array + 4);
@@ -63,7 +63,7 @@ namespace SnagitCommonInterop
 		/// <summary>
 		/// std::list of ids, its head at 36: each node holds the next node's pointer, then the id.
 		/// </summary>
-		internal static bool bzn(std.he* list, uint id)
+		internal static bool ListContains(std.he* list, uint id)
 		{
 			for (var node = GetListHead(list); node != null; node = *(std.hh**)node)
 			{
@@ -75,7 +75,7 @@ namespace SnagitCommonInterop
 			return false;
 		}
 
-		internal static void cae(std.he* list)
+		internal static void ClearList(std.he* list)
 		{
 			var node = GetListHead(list);
 			while (node != null)
@@ -87,7 +87,7 @@ namespace SnagitCommonInterop
 			SetListHead(list, null);
 		}
 
-		internal static void caq(std.he* list, std.he* other)
+		internal static void SwapListBase(std.he* list, std.he* other)
 		{
 			var head = GetListHead(list);
 			SetListHead(list, GetListHead(other));
@@ -105,17 +105,17 @@ namespace SnagitCommonInterop
 		}
 
 		// Destructors of the native globals; the stand-in host has none.
-		internal static void cax() { }
-		internal static void caz() { }
-		internal static void cbb() { }
-		internal static void cbd() { }
-		internal static void cbf() { }
-		internal static void cbh() { }
-		internal static void cbj() { }
-		internal static void cbl() { }
-		internal static void cbn() { }
-		internal static void cbp() { }
-		internal static void cbr() { }
+		internal static void Cleanup1() { }
+		internal static void Cleanup2() { }
+		internal static void Cleanup3() { }
+		internal static void Cleanup4() { }
+		internal static void Cleanup5() { }
+		internal static void Cleanup6() { }
+		internal static void Cleanup7() { }
+		internal static void Cleanup8() { }
+		internal static void Cleanup9() { }
+		internal static void Cleanup10() { }
+		internal static void Cleanup11() { }
 
 		/// <summary>
 		/// A stand-in CSimpleStringW is a pointer to a NUL-terminated UTF-16 string.

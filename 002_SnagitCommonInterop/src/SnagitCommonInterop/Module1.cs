@@ -35,7 +35,7 @@ namespace SnagitCommonInterop
 		/// <summary>
 		/// A native COLORREF (0x00BBGGRR) to the view models' opaque colour.
 		/// </summary>
-		internal static System.Drawing.Color byi(int colorRef)
+		internal static System.Drawing.Color FromColorRef(int colorRef)
 		{
 			return System.Drawing.Color.FromArgb(colorRef & 0xFF, (colorRef >> 8) & 0xFF, (colorRef >> 16) & 0xFF);
 		}
@@ -43,7 +43,7 @@ namespace SnagitCommonInterop
 		/// <summary>
 		/// The view models' colour to a native COLORREF (0x00BBGGRR); alpha is dropped.
 		/// </summary>
-		internal static int byh(System.Drawing.Color color)
+		internal static int ToColorRef(System.Drawing.Color color)
 		{
 			return color.R | (color.G << 8) | (color.B << 16);
 		}
@@ -55,10 +55,10 @@ namespace SnagitCommonInterop
 				return null;
 			}
 			var dest = new SnagitCommonDotNet.EffectVms.EffectColorReplacement();
-			// Colors are stored natively as 32-bit ints and converted through byi; the reverse
-			// direction uses byh.
-			dest.OldColor = byi(*((int*)((byte*)source + 8)));
-			dest.NewColor = byi(*((int*)((byte*)source + 12)));
+			// Colors are stored natively as 32-bit ints and converted through FromColorRef; the
+			// reverse direction uses ToColorRef.
+			dest.OldColor = FromColorRef(*((int*)((byte*)source + 8)));
+			dest.NewColor = FromColorRef(*((int*)((byte*)source + 12)));
 			dest.ColorReplacementMode = (SnagitCommonDotNet.EffectVms.ColorReplacementMode)(*((int*)((byte*)source + 16)));
 			// This double sits at offset 24 rather than 20 because doubles are aligned to 8 bytes.
 			dest.ColorAccuracy = *((double*)((byte*)source + 24));
@@ -83,7 +83,7 @@ namespace SnagitCommonInterop
 			{
 				if (memory != null)
 				{
-					dest = bof(memory);
+					dest = ConstructEffectSettingsEdge(memory);
 					constructed = true;
 				}
 				else
@@ -112,13 +112,13 @@ namespace SnagitCommonInterop
 					GeneratedClasses.CEffectSettingsEdge* directions = ((GeneratedClasses.CEffectSettingsEdge*)((byte*)dest + 28));
 					do
 					{
-						byn(((ep*)directions), source.Directions[index]);
+						Add(((ep*)directions), source.Directions[index]);
 						index = index + 1;
 					} while (index < source.Directions.Count);
 				}
 			}
 			*((int*)((byte*)dest + 48)) = (int)source.BevelDirection;
-			*((int*)((byte*)dest + 52)) = (int)byh(source.Border);
+			*((int*)((byte*)dest + 52)) = (int)ToColorRef(source.Border);
 			*((int*)((byte*)dest + 56)) = (int)ToNative(source.Shadow);
 			*((int*)((byte*)dest + 4)) = (int)((SnagitCommonDotNet.EffectVms.EffectSettings)source).EffectType;
 			return dest;
@@ -167,7 +167,7 @@ namespace SnagitCommonInterop
 				}
 			}
 			dest.BevelDirection = (Direction)(*((int*)((byte*)source + 48)));
-			dest.Border = byi(*((int*)((byte*)source + 52)));
+			dest.Border = FromColorRef(*((int*)((byte*)source + 52)));
 			// Offset 56 holds the shadow pointer as a 32-bit int; a zero value yields a null
 			// Shadow.
 			dest.Shadow = ToManaged((GeneratedClasses.CEffectSettingsShadow*)(*((int*)((byte*)source + 56))));
@@ -187,7 +187,7 @@ namespace SnagitCommonInterop
 			{
 				if (memory != null)
 				{
-					dest = bmq(memory);
+					dest = ConstructEffectSettingsFilter(memory);
 					constructed = true;
 				}
 				else
@@ -234,7 +234,7 @@ namespace SnagitCommonInterop
 			{
 				if (memory != null)
 				{
-					dest = bmu(memory);
+					dest = ConstructEffectSettingsRotation(memory);
 					constructed = true;
 				}
 				else
@@ -282,7 +282,7 @@ namespace SnagitCommonInterop
 			{
 				if (memory != null)
 				{
-					dest = bmy(memory);
+					dest = ConstructEffectSettingsScale(memory);
 					constructed = true;
 				}
 				else
@@ -337,7 +337,7 @@ namespace SnagitCommonInterop
 			{
 				if (memory != null)
 				{
-					dest = bnc(memory);
+					dest = ConstructEffectSettingsShadow(memory);
 					constructed = true;
 				}
 				else
@@ -354,7 +354,7 @@ namespace SnagitCommonInterop
 				}
 			}
 			*((int*)((byte*)dest + 8)) = source.Size;
-			*((int*)((byte*)dest + 12)) = byh(source.Color);
+			*((int*)((byte*)dest + 12)) = ToColorRef(source.Color);
 			*((int*)((byte*)dest + 16)) = (int)source.Direction;
 			*((int*)((byte*)dest + 4)) = (int)((SnagitCommonDotNet.EffectVms.EffectSettings)source).EffectType;
 			return dest;
@@ -368,7 +368,7 @@ namespace SnagitCommonInterop
 			}
 			var dest = new SnagitCommonDotNet.EffectVms.EffectSettingsShadow();
 			dest.Size = *((int*)((byte*)source + 8));
-			dest.Color = byi(*((int*)((byte*)source + 12)));
+			dest.Color = FromColorRef(*((int*)((byte*)source + 12)));
 			dest.Direction = (WPFCommonControls.Direction)(*((int*)((byte*)source + 16)));
 			return dest;
 		}
@@ -386,7 +386,7 @@ namespace SnagitCommonInterop
 			{
 				if (memory != null)
 				{
-					dest = bng(memory);
+					dest = ConstructEffectSettingsTrim(memory);
 					constructed = true;
 				}
 				else
@@ -446,7 +446,7 @@ namespace SnagitCommonInterop
 			dest.Overlay = *((byte*)source + 56) != 0;
 			dest.SmoothScale = *((byte*)source + 57) != 0;
 			dest.UseTransparentColor = *((byte*)source + 58) != 0;
-			dest.TransparentColor = byi(*((int*)((byte*)source + 60)));
+			dest.TransparentColor = FromColorRef(*((int*)((byte*)source + 60)));
 			return dest;
 		}
 
@@ -556,7 +556,7 @@ namespace SnagitCommonInterop
 			allowed = true;
 			if (*((int*)((byte*)instance + 52)) != 0)
 			{
-				allowed = bzn(((std.he*)((byte*)instance + 16)), id);
+				allowed = ListContains(((std.he*)((byte*)instance + 16)), id);
 			}
 		}
 
@@ -607,13 +607,13 @@ namespace SnagitCommonInterop
 
 		internal static std.hb* DestroyList(std.hb* list, void* unused)
 		{
-			cae(((std.he*)list));
+			ClearList(((std.he*)list));
 			return list;
 		}
 
 		internal static void DestructList(std.hb* list)
 		{
-			cae(((std.he*)list));
+			ClearList(((std.he*)list));
 		}
 
 		internal static std.hb* ConstructList(std.hb* list)
@@ -717,7 +717,7 @@ namespace SnagitCommonInterop
 
 		internal static void DestructListBase(std.he* list)
 		{
-			cae(list);
+			ClearList(list);
 		}
 
 		internal static std.he* ConstructListBase(std.he* list)
@@ -781,7 +781,7 @@ namespace SnagitCommonInterop
 
 		internal static void SwapList(std.hb* list, std.hb* _Right)
 		{
-			caq(((std.he*)list), ((std.he*)_Right));
+			SwapListBase(((std.he*)list), ((std.he*)_Right));
 		}
 
 		internal static void* ListBaseAsVoid(std.he* instance)
@@ -812,7 +812,7 @@ namespace SnagitCommonInterop
 			{
 				if (memory != null)
 				{
-					messageBox = bza(memory);
+					messageBox = ConstructVersatileCustomMessageBox(memory);
 					constructed = true;
 				}
 				else
@@ -837,57 +837,57 @@ namespace SnagitCommonInterop
 		/// </summary>
 		internal static void RegisterCleanup1()
 		{
-			_atexit_m((delegate*<void>)(&cax));
+			_atexit_m((delegate*<void>)(&Cleanup1));
 		}
 
 		internal static void RegisterCleanup2()
 		{
-			_atexit_m((delegate*<void>)(&caz));
+			_atexit_m((delegate*<void>)(&Cleanup2));
 		}
 
 		internal static void RegisterCleanup3()
 		{
-			_atexit_m((delegate*<void>)(&cbb));
+			_atexit_m((delegate*<void>)(&Cleanup3));
 		}
 
 		internal static void RegisterCleanup4()
 		{
-			_atexit_m((delegate*<void>)(&cbd));
+			_atexit_m((delegate*<void>)(&Cleanup4));
 		}
 
 		internal static void RegisterCleanup5()
 		{
-			_atexit_m((delegate*<void>)(&cbf));
+			_atexit_m((delegate*<void>)(&Cleanup5));
 		}
 
 		internal static void RegisterCleanup6()
 		{
-			_atexit_m((delegate*<void>)(&cbh));
+			_atexit_m((delegate*<void>)(&Cleanup6));
 		}
 
 		internal static void RegisterCleanup7()
 		{
-			_atexit_m((delegate*<void>)(&cbj));
+			_atexit_m((delegate*<void>)(&Cleanup7));
 		}
 
 		internal static void RegisterCleanup8()
 		{
-			_atexit_m((delegate*<void>)(&cbl));
+			_atexit_m((delegate*<void>)(&Cleanup8));
 		}
 
 		internal static void RegisterCleanup9()
 		{
-			_atexit_m((delegate*<void>)(&cbn));
+			_atexit_m((delegate*<void>)(&Cleanup9));
 		}
 
 		internal static void RegisterCleanup10()
 		{
-			_atexit_m((delegate*<void>)(&cbp));
+			_atexit_m((delegate*<void>)(&Cleanup10));
 		}
 
 		internal static void RegisterCleanup11()
 		{
-			_atexit_m((delegate*<void>)(&cbr));
+			_atexit_m((delegate*<void>)(&Cleanup11));
 		}
 	}
 
@@ -1043,7 +1043,7 @@ namespace SnagitCommonInterop
 			{
 				if (memory != null)
 				{
-					retval = btc(memory);
+					retval = ConstructAccessoryManagerInterop(memory);
 					constructed = true;
 				}
 				else
@@ -1074,7 +1074,7 @@ namespace SnagitCommonInterop
 			{
 				if (memory != null)
 				{
-					retval = btp(memory);
+					retval = ConstructShareHistoryInterop(memory);
 					constructed = true;
 				}
 				else
@@ -1105,7 +1105,7 @@ namespace SnagitCommonInterop
 			{
 				if (memory != null)
 				{
-					retval = btw(memory);
+					retval = ConstructToasterInterop(memory);
 					constructed = true;
 				}
 				else
