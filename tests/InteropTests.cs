@@ -187,15 +187,15 @@ namespace Tests
         {
             var box = (CVersatileCustomMessageBox*)Module1.CreateVersatileCustomMessageBox();
             // The host's constructor: the managed box's root at 12, the list of button ids at 16.
-            Module1.ConstructMessageBoxRoot((msclr.hc*)((byte*)box + 12), null);
-            Module1.ConstructList((std.hb*)((byte*)box + 16));
+            Module1.ConstructMessageBoxRoot((msclr.AutoMessageBoxRoot*)((byte*)box + 12), null);
+            Module1.ConstructList((std.List*)((byte*)box + 16));
             // The data holds two CStringW four bytes apart, each a pointer to its text here.
             var data = Native(40);
             ((char*)data)[0] = '?';
             Marshal.Copy("Save changes?".ToCharArray(), 0, (IntPtr)(data + 4), 13);
 
             Module1.InitializeMessageBox(box, (VersatileCustomMessageBoxData*)data);
-            var messageBox = Module1.GetMessageBox((msclr.hc*)((byte*)box + 12));
+            var messageBox = Module1.GetMessageBox((msclr.AutoMessageBoxRoot*)((byte*)box + 12));
             Assert.Equal(("?", "Save changes?"), (messageBox.Title, messageBox.Message));
 
             var allowed = false;
@@ -204,15 +204,15 @@ namespace Tests
             var node = (byte*)Marshal.AllocHGlobal(IntPtr.Size + sizeof(uint));
             *(void**)node = null;
             *(uint*)(node + IntPtr.Size) = 2;
-            Module1.SetListHead((std.he*)((byte*)box + 16), (std.hh*)node);
+            Module1.SetListHead((std.ListBase*)((byte*)box + 16), (std.ListNode*)node);
             Module1.QueryButton(box, 7, ref allowed);
             Assert.False(allowed);
             Module1.QueryButton(box, 2, ref allowed);
             Assert.True(allowed);
 
-            Module1.DestructList((std.hb*)((byte*)box + 16));
-            Assert.True(Module1.IsListEmpty((std.he*)((byte*)box + 16)));
-            Module1.FreeRoot((hf*)((byte*)box + 12));
+            Module1.DestructList((std.List*)((byte*)box + 16));
+            Assert.True(Module1.IsListEmpty((std.ListBase*)((byte*)box + 16)));
+            Module1.FreeRoot((MessageBoxRoot*)((byte*)box + 12));
         }
 
         [Fact]
@@ -253,7 +253,7 @@ namespace Tests
 
             // An index out of range raises MFC's invalid-argument exception; without MFC's DLL
             // here, that is DllNotFoundException.
-            Assert.Throws<DllNotFoundException>(() => Module1.ElementAt((ep*)Native(20), -1));
+            Assert.Throws<DllNotFoundException>(() => Module1.ElementAt((DirectionArray*)Native(20), -1));
         }
     }
 }

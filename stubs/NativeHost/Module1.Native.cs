@@ -39,7 +39,7 @@ namespace SnagitCommonInterop
 		/// CArray::Add: the data pointer sits in the 32-bit slot at 4, the count at 8 and the
 		/// capacity at 12. A pointer that doesn't fit that slot, as in a 64-bit process, throws.
 		/// </summary>
-		internal static void Add(ep* array, WPFCommonControls.Direction direction)
+		internal static void Add(DirectionArray* array, WPFCommonControls.Direction direction)
 		{
 			var count = *(int*)((byte*)array + 8);
 			var data = (int*)*(int*)((byte*)array + 4);
@@ -63,9 +63,9 @@ namespace SnagitCommonInterop
 		/// <summary>
 		/// std::list of ids, its head at 36: each node holds the next node's pointer, then the id.
 		/// </summary>
-		internal static bool ListContains(std.he* list, uint id)
+		internal static bool ListContains(std.ListBase* list, uint id)
 		{
-			for (var node = GetListHead(list); node != null; node = *(std.hh**)node)
+			for (var node = GetListHead(list); node != null; node = *(std.ListNode**)node)
 			{
 				if (*(uint*)((byte*)node + IntPtr.Size) == id)
 				{
@@ -75,19 +75,19 @@ namespace SnagitCommonInterop
 			return false;
 		}
 
-		internal static void ClearList(std.he* list)
+		internal static void ClearList(std.ListBase* list)
 		{
 			var node = GetListHead(list);
 			while (node != null)
 			{
-				var next = *(std.hh**)node;
+				var next = *(std.ListNode**)node;
 				Marshal.FreeHGlobal((IntPtr)node);
 				node = next;
 			}
 			SetListHead(list, null);
 		}
 
-		internal static void SwapListBase(std.he* list, std.he* other)
+		internal static void SwapListBase(std.ListBase* list, std.ListBase* other)
 		{
 			var head = GetListHead(list);
 			SetListHead(list, GetListHead(other));

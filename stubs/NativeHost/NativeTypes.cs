@@ -15,10 +15,10 @@ internal struct AccessoryVmArray { }
 internal struct AccessoryMenuItemArray { }
 internal struct CSize { }
 internal struct CRect { }
-internal struct eo { }
-internal struct ep { }
-internal struct hf { }
-internal struct hg { }
+internal struct CArray { }
+internal struct DirectionArray { }
+internal struct MessageBoxRoot { }
+internal struct DelegateProxyRoot { }
 internal struct _variant_t { }
 internal struct tagVARIANT { }
 internal struct IVersatileCustomMessageBox { }
@@ -94,9 +94,9 @@ namespace std
 {
     internal struct ValueHolder { }
     internal struct ValueHolderBase { }
-    internal struct hb { }
-    internal struct he { }
-    internal struct hh { }
+    internal struct List { }
+    internal struct ListBase { }
+    internal struct ListNode { }
 }
 
 namespace msclr
@@ -108,12 +108,12 @@ namespace msclr
     internal struct AutoRegistryConfigRoot { }
     internal struct AutoShareHistoryRoot { }
     internal struct AutoToasterRoot { }
-    internal struct hc { }
+    internal struct AutoMessageBoxRoot { }
 }
 
 namespace msclr.delegate_map.@internal
 {
-    internal struct hd { }
+    internal struct DelegateProxyFactory { }
 }
 
 namespace msclr.interop.details

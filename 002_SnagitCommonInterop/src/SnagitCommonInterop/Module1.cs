@@ -20,12 +20,12 @@ namespace SnagitCommonInterop
 		[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 
 		[SuppressUnmanagedCodeSecurity]
-		internal static extern void delete(void* p0, uint p1);
+		internal static extern void delete(void* pointer, uint size);
 
 		[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 
 		[SuppressUnmanagedCodeSecurity]
-		internal static extern void delete(void* p0);
+		internal static extern void delete(void* pointer);
 
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
@@ -112,7 +112,7 @@ namespace SnagitCommonInterop
 					GeneratedClasses.CEffectSettingsEdge* directions = ((GeneratedClasses.CEffectSettingsEdge*)((byte*)dest + 28));
 					do
 					{
-						Add(((ep*)directions), source.Directions[index]);
+						Add(((DirectionArray*)directions), source.Directions[index]);
 						index = index + 1;
 					} while (index < source.Directions.Count);
 				}
@@ -462,12 +462,12 @@ namespace SnagitCommonInterop
 			return result;
 		}
 
-		internal static int GetSize(eo* instance)
+		internal static int GetSize(CArray* instance)
 		{
 			return *((int*)((byte*)instance + 8));
 		}
 
-		internal static int GetSize(ep* instance)
+		internal static int GetSize(DirectionArray* instance)
 		{
 			return *((int*)((byte*)instance + 8));
 		}
@@ -477,7 +477,7 @@ namespace SnagitCommonInterop
 		/// raises the native invalid-argument exception, and null is returned only if that call
 		/// comes back.
 		/// </summary>
-		internal static GeneratedEnums.Direction.Direction* ElementAt(ep* instance, int nIndex)
+		internal static GeneratedEnums.Direction.Direction* ElementAt(DirectionArray* instance, int nIndex)
 		{
 			if (nIndex >= 0 && nIndex < *((int*)((byte*)instance + 8)))
 			{
@@ -487,7 +487,7 @@ namespace SnagitCommonInterop
 			return null;
 		}
 
-		internal static GeneratedEnums.Direction.Direction* GetAt(ep* instance, int nIndex)
+		internal static GeneratedEnums.Direction.Direction* GetAt(DirectionArray* instance, int nIndex)
 		{
 			if (nIndex >= 0 && nIndex < *((int*)((byte*)instance + 8)))
 			{
@@ -544,7 +544,7 @@ namespace SnagitCommonInterop
 		internal static void InitializeMessageBox(CVersatileCustomMessageBox* instance, VersatileCustomMessageBoxData* data)
 		{
 			var messageBox = new SnagitCommonDotNet.Utilities.VersatileCustomMessageBox(MarshalString((ATL.CStringW*)data), MarshalString((ATL.CStringW*)((byte*)data + 4)));
-			ResetMessageBox((msclr.hc*)((byte*)instance + 12), messageBox);
+			ResetMessageBox((msclr.AutoMessageBoxRoot*)((byte*)instance + 12), messageBox);
 		}
 
 		/// <summary>
@@ -556,27 +556,27 @@ namespace SnagitCommonInterop
 			allowed = true;
 			if (*((int*)((byte*)instance + 52)) != 0)
 			{
-				allowed = ListContains(((std.he*)((byte*)instance + 16)), id);
+				allowed = ListContains(((std.ListBase*)((byte*)instance + 16)), id);
 			}
 		}
 
-		internal static SnagitCommonDotNet.Utilities.VersatileCustomMessageBox GetMessageBox(msclr.hc* instance)
+		internal static SnagitCommonDotNet.Utilities.VersatileCustomMessageBox GetMessageBox(msclr.AutoMessageBoxRoot* instance)
 		{
-			return GetRootTarget((hf*)instance);
+			return GetRootTarget((MessageBoxRoot*)instance);
 		}
 
-		internal static SnagitCommonDotNet.Utilities.VersatileCustomMessageBox GetMessageBoxConst(msclr.hc* instance)
+		internal static SnagitCommonDotNet.Utilities.VersatileCustomMessageBox GetMessageBoxConst(msclr.AutoMessageBoxRoot* instance)
 		{
-			return GetRootTarget((hf*)instance);
+			return GetRootTarget((MessageBoxRoot*)instance);
 		}
 
-		internal static msclr.hc* AssignMessageBox(msclr.hc* result, SnagitCommonDotNet.Utilities.VersatileCustomMessageBox _right)
+		internal static msclr.AutoMessageBoxRoot* AssignMessageBox(msclr.AutoMessageBoxRoot* result, SnagitCommonDotNet.Utilities.VersatileCustomMessageBox _right)
 		{
 			ResetMessageBox(result, _right);
 			return result;
 		}
 
-		internal static msclr.hc* ConstructMessageBoxRoot(msclr.hc* result, SnagitCommonDotNet.Utilities.VersatileCustomMessageBox _ptr)
+		internal static msclr.AutoMessageBoxRoot* ConstructMessageBoxRoot(msclr.AutoMessageBoxRoot* result, SnagitCommonDotNet.Utilities.VersatileCustomMessageBox _ptr)
 		{
 			// The handle keeps the managed box reachable from native memory until FreeRoot
 			// releases it. Its IntPtr is stored in the first pointer slot.
@@ -589,41 +589,41 @@ namespace SnagitCommonInterop
 		/// The proxy is created lazily on the first request and cached in the handle at offset 4.
 		/// Later calls return that same proxy, even if a different pNativeTarget is passed.
 		/// </summary>
-		internal static CVersatileCustomMessageBox.delegate_proxy_type GetDelegateProxy(msclr.delegate_map.@internal.hd* d, CVersatileCustomMessageBox* pNativeTarget)
+		internal static CVersatileCustomMessageBox.delegate_proxy_type GetDelegateProxy(msclr.delegate_map.@internal.DelegateProxyFactory* factory, CVersatileCustomMessageBox* pNativeTarget)
 		{
-			msclr.delegate_map.@internal.hd* proxyRoot = ((msclr.delegate_map.@internal.hd*)((byte*)d + 4));
-			if (GetProxyConst(((hg*)proxyRoot)) == null)
+			msclr.delegate_map.@internal.DelegateProxyFactory* proxyRoot = ((msclr.delegate_map.@internal.DelegateProxyFactory*)((byte*)factory + 4));
+			if (GetProxyConst(((DelegateProxyRoot*)proxyRoot)) == null)
 			{
-				SetProxy(((hg*)proxyRoot), new CVersatileCustomMessageBox.delegate_proxy_type(pNativeTarget));
+				SetProxy(((DelegateProxyRoot*)proxyRoot), new CVersatileCustomMessageBox.delegate_proxy_type(pNativeTarget));
 			}
-			return GetProxyConst(((hg*)proxyRoot));
+			return GetProxyConst(((DelegateProxyRoot*)proxyRoot));
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
-		internal static bool ListHasHead(std.hb* list)
+		internal static bool ListHasHead(std.List* list)
 		{
 			return *((int*)((byte*)list + 36)) != 0;
 		}
 
-		internal static std.hb* DestroyList(std.hb* list, void* unused)
+		internal static std.List* DestroyList(std.List* list, void* unused)
 		{
-			ClearList(((std.he*)list));
+			ClearList(((std.ListBase*)list));
 			return list;
 		}
 
-		internal static void DestructList(std.hb* list)
+		internal static void DestructList(std.List* list)
 		{
-			ClearList(((std.he*)list));
+			ClearList(((std.ListBase*)list));
 		}
 
-		internal static std.hb* ConstructList(std.hb* list)
+		internal static std.List* ConstructList(std.List* list)
 		{
-			*((std.hh**)((byte*)list + 36)) = null;
+			*((std.ListNode**)((byte*)list + 36)) = null;
 			return list;
 		}
 
 		[SecuritySafeCritical]
-		internal static SnagitCommonDotNet.Utilities.VersatileCustomMessageBox GetRootTarget(hf* instance)
+		internal static SnagitCommonDotNet.Utilities.VersatileCustomMessageBox GetRootTarget(MessageBoxRoot* instance)
 		{
 			IntPtr pointer = (IntPtr)(*((GCHandle**)instance));
 			GCHandle handle = (GCHandle)pointer;
@@ -632,7 +632,7 @@ namespace SnagitCommonInterop
 
 		[DebuggerStepThrough]
 		[SecurityCritical]
-		internal static void FreeRoot(hf* instance)
+		internal static void FreeRoot(MessageBoxRoot* instance)
 		{
 			IntPtr pointer = (IntPtr)(*((GCHandle**)instance));
 			GCHandle handle = (GCHandle)pointer;
@@ -640,7 +640,7 @@ namespace SnagitCommonInterop
 			*((GCHandle**)instance) = null;
 		}
 
-		internal static hf* ConstructRoot(hf* result, SnagitCommonDotNet.Utilities.VersatileCustomMessageBox t)
+		internal static MessageBoxRoot* ConstructRoot(MessageBoxRoot* result, SnagitCommonDotNet.Utilities.VersatileCustomMessageBox t)
 		{
 			IntPtr pointer = (IntPtr)GCHandle.Alloc(t);
 			*((GCHandle**)result) = (GCHandle*)pointer.ToPointer();
@@ -648,19 +648,19 @@ namespace SnagitCommonInterop
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
-		internal static bool HasMessageBox(msclr.hc* n)
+		internal static bool HasMessageBox(msclr.AutoMessageBoxRoot* instance)
 		{
-			return GetRootTarget(((hf*)n)) != null;
+			return GetRootTarget(((MessageBoxRoot*)instance)) != null;
 		}
 
-		internal static msclr.hc* AssignMessageBoxFrom(msclr.hc* result, SnagitCommonDotNet.Utilities.VersatileCustomMessageBox _right)
+		internal static msclr.AutoMessageBoxRoot* AssignMessageBoxFrom(msclr.AutoMessageBoxRoot* result, SnagitCommonDotNet.Utilities.VersatileCustomMessageBox _right)
 		{
 			ResetMessageBox(result, _right);
 			return result;
 		}
 
 		[SecuritySafeCritical]
-		internal static CVersatileCustomMessageBox.delegate_proxy_type GetProxy(hg* instance)
+		internal static CVersatileCustomMessageBox.delegate_proxy_type GetProxy(DelegateProxyRoot* instance)
 		{
 			IntPtr pointer = (IntPtr)(*((GCHandle**)instance));
 			GCHandle handle = (GCHandle)pointer;
@@ -668,7 +668,7 @@ namespace SnagitCommonInterop
 		}
 
 		[SecuritySafeCritical]
-		internal static CVersatileCustomMessageBox.delegate_proxy_type GetProxyConst(hg* instance)
+		internal static CVersatileCustomMessageBox.delegate_proxy_type GetProxyConst(DelegateProxyRoot* instance)
 		{
 			IntPtr pointer = (IntPtr)(*((GCHandle**)instance));
 			GCHandle handle = (GCHandle)pointer;
@@ -677,7 +677,7 @@ namespace SnagitCommonInterop
 
 		[SecurityCritical]
 		[DebuggerStepThrough]
-		internal static hg* SetProxy(hg* instance, CVersatileCustomMessageBox.delegate_proxy_type t)
+		internal static DelegateProxyRoot* SetProxy(DelegateProxyRoot* instance, CVersatileCustomMessageBox.delegate_proxy_type t)
 		{
 			IntPtr pointer = (IntPtr)(*((GCHandle**)instance));
 			GCHandle handle = (GCHandle)pointer;
@@ -687,7 +687,7 @@ namespace SnagitCommonInterop
 
 		[SecurityCritical]
 		[DebuggerStepThrough]
-		internal static void FreeProxy(hg* instance)
+		internal static void FreeProxy(DelegateProxyRoot* instance)
 		{
 			IntPtr pointer = (IntPtr)(*((GCHandle**)instance));
 			GCHandle handle = (GCHandle)pointer;
@@ -697,32 +697,32 @@ namespace SnagitCommonInterop
 
 		[SecuritySafeCritical]
 		[DebuggerStepThrough]
-		internal static hg* ConstructProxyRoot(hg* instance)
+		internal static DelegateProxyRoot* ConstructProxyRoot(DelegateProxyRoot* instance)
 		{
 			IntPtr pointer = (IntPtr)GCHandle.Alloc(null);
 			*((GCHandle**)instance) = (GCHandle*)pointer.ToPointer();
 			return instance;
 		}
 
-		internal static std.hh* GetListHead(std.he* list)
+		internal static std.ListNode* GetListHead(std.ListBase* list)
 		{
-			return *((std.hh**)((byte*)list + 36));
+			return *((std.ListNode**)((byte*)list + 36));
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
-		internal static bool IsListEmpty(std.he* list)
+		internal static bool IsListEmpty(std.ListBase* list)
 		{
 			return *((int*)((byte*)list + 36)) == 0;
 		}
 
-		internal static void DestructListBase(std.he* list)
+		internal static void DestructListBase(std.ListBase* list)
 		{
 			ClearList(list);
 		}
 
-		internal static std.he* ConstructListBase(std.he* list)
+		internal static std.ListBase* ConstructListBase(std.ListBase* list)
 		{
-			*((std.hh**)((byte*)list + 36)) = null;
+			*((std.ListNode**)((byte*)list + 36)) = null;
 			return list;
 		}
 
@@ -731,37 +731,37 @@ namespace SnagitCommonInterop
 		/// reused. Otherwise the old box is disposed when it implements IDisposable, and only then
 		/// is the new target stored.
 		/// </summary>
-		internal static void ResetMessageBox(msclr.hc* instance, SnagitCommonDotNet.Utilities.VersatileCustomMessageBox _new_ptr)
+		internal static void ResetMessageBox(msclr.AutoMessageBoxRoot* instance, SnagitCommonDotNet.Utilities.VersatileCustomMessageBox _new_ptr)
 		{
-			if (GetRootTarget(((hf*)instance)) != _new_ptr)
+			if (GetRootTarget(((MessageBoxRoot*)instance)) != _new_ptr)
 			{
-				if (GetRootTarget(((hf*)instance)) != null)
+				if (GetRootTarget(((MessageBoxRoot*)instance)) != null)
 				{
-					IDisposable disposable = GetRootTarget(((hf*)instance)) as IDisposable;
+					IDisposable disposable = GetRootTarget(((MessageBoxRoot*)instance)) as IDisposable;
 					if (disposable != null)
 					{
 						disposable.Dispose();
 					}
 				}
-				SetRootTarget(((hf*)instance), _new_ptr);
+				SetRootTarget(((MessageBoxRoot*)instance), _new_ptr);
 			}
 		}
 
-		internal static void SetListHead(std.he* list, std.hh* _Ptr)
+		internal static void SetListHead(std.ListBase* list, std.ListNode* _Ptr)
 		{
-			*((std.hh**)((byte*)list + 36)) = _Ptr;
+			*((std.ListNode**)((byte*)list + 36)) = _Ptr;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
-		internal static bool IsListHeadSelf(std.he* list)
+		internal static bool IsListHeadSelf(std.ListBase* list)
 		{
 			// This check is true only when the head pointer refers back to the list object itself.
-			return *((std.he**)((byte*)list + 36)) == list;
+			return *((std.ListBase**)((byte*)list + 36)) == list;
 		}
 
 		[SecurityCritical]
 		[DebuggerStepThrough]
-		internal static hf* SetRootTarget(hf* instance, SnagitCommonDotNet.Utilities.VersatileCustomMessageBox t)
+		internal static MessageBoxRoot* SetRootTarget(MessageBoxRoot* instance, SnagitCommonDotNet.Utilities.VersatileCustomMessageBox t)
 		{
 			IntPtr pointer = (IntPtr)(*((GCHandle**)instance));
 			GCHandle handle = (GCHandle)pointer;
@@ -769,7 +769,7 @@ namespace SnagitCommonInterop
 			return instance;
 		}
 
-		internal static void* ListAsVoid(std.he* list)
+		internal static void* ListAsVoid(std.ListBase* list)
 		{
 			return list;
 		}
@@ -779,22 +779,22 @@ namespace SnagitCommonInterop
 			return _Arg;
 		}
 
-		internal static void SwapList(std.hb* list, std.hb* _Right)
+		internal static void SwapList(std.List* list, std.List* _Right)
 		{
-			SwapListBase(((std.he*)list), ((std.he*)_Right));
+			SwapListBase(((std.ListBase*)list), ((std.ListBase*)_Right));
 		}
 
-		internal static void* ListBaseAsVoid(std.he* instance)
+		internal static void* ListBaseAsVoid(std.ListBase* instance)
 		{
 			return instance;
 		}
 
-		internal static std.hb* ForwardList(std.hb* _Arg)
+		internal static std.List* ForwardList(std.List* _Arg)
 		{
 			return _Arg;
 		}
 
-		internal static std.he* ForwardListBase(std.he* _Arg)
+		internal static std.ListBase* ForwardListBase(std.ListBase* _Arg)
 		{
 			return _Arg;
 		}
