@@ -41,8 +41,8 @@ namespace SnagitCommonInterop
 		/// </summary>
 		internal static void Add(DirectionArray* array, WPFCommonControls.Direction direction)
 		{
-			var count = *(int*)((byte*)array + 8);
-			var data = (int*)*(int*)((byte*)array + 4);
+			var count = *(int*)((byte*)array + ArraySizeOffset);
+			var data = (int*)*(int*)((byte*)array + ArrayDataOffset);
 			if (count == *(int*)((byte*)array + 12))
 			{
 				var capacity = Math.Max(4, count * 2);
@@ -51,13 +51,13 @@ namespace SnagitCommonInterop
 				{
 					grown[i] = data[i];
 				}
-				*(int*)((byte*)array + 4) = checked((int)(long)grown);
+				*(int*)((byte*)array + ArrayDataOffset) = checked((int)(long)grown);
 				*(int*)((byte*)array + 12) = capacity;
 				Marshal.FreeHGlobal((IntPtr)data);
 				data = grown;
 			}
 			data[count] = (int)direction;
-			*(int*)((byte*)array + 8) = count + 1;
+			*(int*)((byte*)array + ArraySizeOffset) = count + 1;
 		}
 
 		/// <summary>

@@ -109,18 +109,18 @@ namespace SnagitCommonInterop
 				{
 					// The Directions array is embedded at offset 28 of the native edge object, not
 					// pointed to. Each managed direction is appended to it in list order.
-					GeneratedClasses.CEffectSettingsEdge* directions = ((GeneratedClasses.CEffectSettingsEdge*)((byte*)dest + 28));
+					DirectionArray* directions = (DirectionArray*)((byte*)dest + 28);
 					do
 					{
-						Add(((DirectionArray*)directions), source.Directions[index]);
+						Add(directions, source.Directions[index]);
 						index = index + 1;
 					} while (index < source.Directions.Count);
 				}
 			}
 			*((int*)((byte*)dest + 48)) = (int)source.BevelDirection;
-			*((int*)((byte*)dest + 52)) = (int)ToColorRef(source.Border);
+			*((int*)((byte*)dest + 52)) = ToColorRef(source.Border);
 			*((int*)((byte*)dest + 56)) = (int)ToNative(source.Shadow);
-			*((int*)((byte*)dest + 4)) = (int)((SnagitCommonDotNet.EffectVms.EffectSettings)source).EffectType;
+			*((int*)((byte*)dest + 4)) = (int)source.EffectType;
 			return dest;
 		}
 
@@ -153,7 +153,7 @@ namespace SnagitCommonInterop
 					// The bounds check reads the count from the array at offset 28, so its count
 					// field sits at 36 and its data pointer at 32; a negative or past-end index
 					// raises the native invalid-argument exception and stops the copy.
-					if (index < 0 || index >= *((int*)((byte*)source + 28 + 8)))
+					if (index < 0 || index >= *((int*)((byte*)source + 28 + ArraySizeOffset)))
 					{
 						AfxThrowInvalidArgException();
 						break;
@@ -161,7 +161,7 @@ namespace SnagitCommonInterop
 					// Each Direction element is 4 bytes, so element 3 sits 12 bytes past the data
 					// pointer. The pointer is stored as a 32-bit int, so this layout assumes a
 					// 32-bit process.
-					GeneratedEnums.Direction.Direction* direction = (GeneratedEnums.Direction.Direction*)(index * 4 + *((int*)((byte*)source + 28 + 4)));
+					GeneratedEnums.Direction.Direction* direction = (GeneratedEnums.Direction.Direction*)(index * 4 + *((int*)((byte*)source + 28 + ArrayDataOffset)));
 					dest.Directions.Add((Direction)(*((int*)direction)));
 					index = index + 1;
 				}
@@ -205,7 +205,7 @@ namespace SnagitCommonInterop
 			}
 			*((int*)((byte*)dest + 8)) = (int)source.CurrentFilterType;
 			*((int*)((byte*)dest + 12)) = source.Intensity;
-			*((int*)((byte*)dest + 4)) = (int)((SnagitCommonDotNet.EffectVms.EffectSettings)source).EffectType;
+			*((int*)((byte*)dest + 4)) = (int)source.EffectType;
 			return dest;
 		}
 
@@ -252,7 +252,7 @@ namespace SnagitCommonInterop
 			}
 			*((int*)((byte*)dest + 8)) = source.Angle;
 			*((bool*)((byte*)dest + 12)) = source.ResizeImage;
-			*((int*)((byte*)dest + 4)) = (int)((SnagitCommonDotNet.EffectVms.EffectSettings)source).EffectType;
+			*((int*)((byte*)dest + 4)) = (int)source.EffectType;
 			return dest;
 		}
 
@@ -304,7 +304,7 @@ namespace SnagitCommonInterop
 			*((int*)((byte*)dest + 20)) = source.TargetHeight;
 			*((int*)((byte*)dest + 24)) = source.ScalePercentageWidth;
 			*((int*)((byte*)dest + 28)) = source.ScalePercentageHeight;
-			*((int*)((byte*)dest + 4)) = (int)((SnagitCommonDotNet.EffectVms.EffectSettings)source).EffectType;
+			*((int*)((byte*)dest + 4)) = (int)source.EffectType;
 			return dest;
 		}
 
@@ -356,7 +356,7 @@ namespace SnagitCommonInterop
 			*((int*)((byte*)dest + 8)) = source.Size;
 			*((int*)((byte*)dest + 12)) = ToColorRef(source.Color);
 			*((int*)((byte*)dest + 16)) = (int)source.Direction;
-			*((int*)((byte*)dest + 4)) = (int)((SnagitCommonDotNet.EffectVms.EffectSettings)source).EffectType;
+			*((int*)((byte*)dest + 4)) = (int)source.EffectType;
 			return dest;
 		}
 
@@ -407,7 +407,7 @@ namespace SnagitCommonInterop
 			*((int*)((byte*)dest + 16)) = source.Top;
 			*((int*)((byte*)dest + 20)) = source.Right;
 			*((int*)((byte*)dest + 24)) = source.Bottom;
-			*((int*)((byte*)dest + 4)) = (int)((SnagitCommonDotNet.EffectVms.EffectSettings)source).EffectType;
+			*((int*)((byte*)dest + 4)) = (int)source.EffectType;
 			return dest;
 		}
 
@@ -456,20 +456,19 @@ namespace SnagitCommonInterop
 		/// </summary>
 		internal static CSize* ToNative(CSize* result, System.Windows.Size source)
 		{
-			int height = (int)source.Height;
-			*((int*)((byte*)result)) = (int)source.Width;
-			*((int*)((byte*)result + 4)) = height;
+			*((int*)result) = (int)source.Width;
+			*((int*)((byte*)result + 4)) = (int)source.Height;
 			return result;
 		}
 
 		internal static int GetSize(CArray* instance)
 		{
-			return *((int*)((byte*)instance + 8));
+			return *((int*)((byte*)instance + ArraySizeOffset));
 		}
 
 		internal static int GetSize(DirectionArray* instance)
 		{
-			return *((int*)((byte*)instance + 8));
+			return *((int*)((byte*)instance + ArraySizeOffset));
 		}
 
 		/// <summary>
@@ -479,9 +478,9 @@ namespace SnagitCommonInterop
 		/// </summary>
 		internal static GeneratedEnums.Direction.Direction* ElementAt(DirectionArray* instance, int nIndex)
 		{
-			if (nIndex >= 0 && nIndex < *((int*)((byte*)instance + 8)))
+			if (nIndex >= 0 && nIndex < *((int*)((byte*)instance + ArraySizeOffset)))
 			{
-				return (GeneratedEnums.Direction.Direction*)(nIndex * 4 + *((int*)((byte*)instance + 4)));
+				return (GeneratedEnums.Direction.Direction*)(nIndex * 4 + *((int*)((byte*)instance + ArrayDataOffset)));
 			}
 			AfxThrowInvalidArgException();
 			return null;
@@ -489,9 +488,9 @@ namespace SnagitCommonInterop
 
 		internal static GeneratedEnums.Direction.Direction* GetAt(DirectionArray* instance, int nIndex)
 		{
-			if (nIndex >= 0 && nIndex < *((int*)((byte*)instance + 8)))
+			if (nIndex >= 0 && nIndex < *((int*)((byte*)instance + ArraySizeOffset)))
 			{
-				return (GeneratedEnums.Direction.Direction*)(nIndex * 4 + *((int*)((byte*)instance + 4)));
+				return (GeneratedEnums.Direction.Direction*)(nIndex * 4 + *((int*)((byte*)instance + ArrayDataOffset)));
 			}
 			AfxThrowInvalidArgException();
 			return null;
@@ -499,7 +498,7 @@ namespace SnagitCommonInterop
 
 		internal static CSize* ConstructSize(CSize* result, int initCX, int initCY)
 		{
-			*((int*)((byte*)result)) = initCX;
+			*((int*)result) = initCX;
 			*((int*)((byte*)result + 4)) = initCY;
 			return result;
 		}
@@ -510,7 +509,7 @@ namespace SnagitCommonInterop
 		/// </summary>
 		internal static int GetWidth(CRect* instance)
 		{
-			return *((int*)((byte*)instance + 8)) - *((int*)((byte*)instance));
+			return *((int*)((byte*)instance + 8)) - *((int*)instance);
 		}
 
 		internal static int GetHeight(CRect* instance)
@@ -520,7 +519,7 @@ namespace SnagitCommonInterop
 
 		internal static CRect* ConstructRect(CRect* result, int l, int t, int r, int b)
 		{
-			*((int*)((byte*)result)) = l;
+			*((int*)result) = l;
 			*((int*)((byte*)result + 4)) = t;
 			*((int*)((byte*)result + 8)) = r;
 			*((int*)((byte*)result + 12)) = b;
@@ -591,12 +590,12 @@ namespace SnagitCommonInterop
 		/// </summary>
 		internal static CVersatileCustomMessageBox.delegate_proxy_type GetDelegateProxy(msclr.delegate_map.@internal.DelegateProxyFactory* factory, CVersatileCustomMessageBox* pNativeTarget)
 		{
-			msclr.delegate_map.@internal.DelegateProxyFactory* proxyRoot = ((msclr.delegate_map.@internal.DelegateProxyFactory*)((byte*)factory + 4));
-			if (GetProxyConst(((DelegateProxyRoot*)proxyRoot)) == null)
+			DelegateProxyRoot* proxyRoot = (DelegateProxyRoot*)((byte*)factory + 4);
+			if (GetProxyConst(proxyRoot) == null)
 			{
-				SetProxy(((DelegateProxyRoot*)proxyRoot), new CVersatileCustomMessageBox.delegate_proxy_type(pNativeTarget));
+				SetProxy(proxyRoot, new CVersatileCustomMessageBox.delegate_proxy_type(pNativeTarget));
 			}
-			return GetProxyConst(((DelegateProxyRoot*)proxyRoot));
+			return GetProxyConst(proxyRoot);
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -1037,7 +1036,7 @@ namespace SnagitCommonInterop
 		internal static GeneratedClasses.IAccessoryManagerInterop* CreateAccessoryManagerInterop()
 		{
 			GeneratedClasses.CAccessoryManagerInterop* retval;
-			GeneratedClasses.CAccessoryManagerInterop* memory = (GeneratedClasses.CAccessoryManagerInterop*)Module1.@new(8u);
+			GeneratedClasses.CAccessoryManagerInterop* memory = (GeneratedClasses.CAccessoryManagerInterop*)@new(8u);
 			bool constructed = false;
 			try
 			{
@@ -1056,7 +1055,7 @@ namespace SnagitCommonInterop
 			{
 				if (!constructed)
 				{
-					Module1.delete(memory, 8u);
+					delete(memory, 8u);
 				}
 			}
 			return ((GeneratedClasses.IAccessoryManagerInterop*)retval);
